@@ -115,9 +115,9 @@ public static class WineBootloaderApp
       return;
     }
 
-    if (ShortcutUtil.FindAppShortcut(appInfo.appName, out var appShortcutFile) && !File.Exists(appShortcutFile)
+    if (ShortcutUtil.FindAppShortcut(appInfo.description, out var appShortcutFile) && !File.Exists(appShortcutFile)
                                                                                 && ErrorReporting.ReportProblem(
-                                                                                  $"The software {appInfo.appName} seems installed but the app shortcut points to an invalid location.\n\n" +
+                                                                                  $"The software {appInfo.description} seems installed but the app shortcut points to an invalid location.\n\n" +
                                                                                   "Would you like to try running the installer again?",
                                                                                   showErrorDetails: false,
                                                                                   caption: "Invalid Shortcut",
@@ -127,7 +127,7 @@ public static class WineBootloaderApp
 
     if (!File.Exists(appShortcutFile))
     {
-      using var installerFile = await DownloadLatestAsync(appInfo.latestUrl, appInfo.appName, appInfo.installer).ConfigureAwait(true);
+      using var installerFile = await DownloadLatestAsync(appInfo.url, appInfo.description, appInfo.installer).ConfigureAwait(true);
 
       var installerPath = installerFile?.LocalFilePath ?? appInfo.installer;
 
@@ -142,12 +142,12 @@ public static class WineBootloaderApp
         return;
       }
 
-      using (var eulaForm = new EulaForm(appInfo.appName))
+      using (var eulaForm = new EulaForm(appInfo.description))
         if (eulaForm.ShowDialog() != DialogResult.OK)
           return;
 
       using (WaitForm.Show("Installing..."))
-        if (!await InstallerUtil.InstallAsync(installerPath, appInfo.appName).ConfigureAwait(true))
+        if (!await InstallerUtil.InstallAsync(installerPath, appInfo.description).ConfigureAwait(true))
         {
           ErrorReporting.ReportStartupProblem("App installation failed");
           return;
@@ -155,7 +155,7 @@ public static class WineBootloaderApp
 
       await WineFileAssociations.UpdateAsync(config).ConfigureAwait(true);
 
-      if (!ShortcutUtil.FindAppShortcut(appInfo.appName, out appShortcutFile))
+      if (!ShortcutUtil.FindAppShortcut(appInfo.description, out appShortcutFile))
       {
         ErrorReporting.ReportStartupProblem("App shortcut not found");
         return;

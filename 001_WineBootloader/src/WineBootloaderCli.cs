@@ -29,47 +29,47 @@ internal class WineBootloaderCli
     {
         jl = config;
 
-        m_appIdArg = new CliArgument<string>("app-id")
+        m_appIdArg = new Argument<string>("app-id")
         {
             Description = "Application unique identifier",
             Arity = ArgumentArity.ExactlyOne
         };
 
-        m_addAppDescriptionOption = new CliOption<string>("--description")
+        m_addAppDescriptionOption = new Option<string>("--description")
         {
             Description = "Application description (shall match the application shortcut name)",
             Arity = ArgumentArity.ExactlyOne
         };
 
-        m_addAppUrlOption = new CliOption<string>("--url")
+        m_addAppUrlOption = new Option<string>("--url")
         {
             Description = "Application download URL",
             Arity = ArgumentArity.ZeroOrOne
         };
 
-        m_addAppInstallerOption = new CliOption<string>("--installer")
+        m_addAppInstallerOption = new Option<string>("--installer")
         {
             Description = "Application installer location",
             Arity = ArgumentArity.ZeroOrOne
         };
 
-        m_acceptEulaOption = new CliOption<bool>("--accept-eula")
+        m_acceptEulaOption = new Option<bool>("--accept-eula")
         {
             Description = "Accept EULA"
         };
 
-        m_downloadLatestOption = new CliOption<bool>("--download-latest")
+        m_downloadLatestOption = new Option<bool>("--download-latest")
         {
             Description = "Download latest (instead of using local installer)"
         };
 
-        m_supportInfoPath = new CliArgument<string>("path")
+        m_supportInfoPath = new Argument<string>("path")
         {
             Description = "Support info path (default: ~/pelrivia-runtime-support-info.zip)",
             Arity = ArgumentArity.ZeroOrOne
         };
 
-        m_execArg = new CliArgument<string>("command")
+        m_execArg = new Argument<string>("command")
         {
             Description = "Wine command to execute (don't forget to use quotes if the command has spaces)",
             Arity = ArgumentArity.ExactlyOne
@@ -88,27 +88,23 @@ internal class WineBootloaderCli
     {
         // Hidden and recursive, so the option is accepted after any subcommand without showing up
         // in help.
-        var logOption = new CliOption<string>(BootloaderArgsPrefix + "log")
+        var logOption = new Option<string>(BootloaderArgsPrefix + "log")
         {
             Hidden = true,
             Recursive = true
         };
 
-        var verboseOption = new CliOption<bool>(BootloaderArgsPrefix + "verbose")
+        var verboseOption = new Option<bool>(BootloaderArgsPrefix + "verbose")
         {
             Hidden = true,
             Recursive = true
         };
 
         // An unlimited width keeps help lines from wrapping.
-        var helpBuilder = new HelpBuilder(int.MaxValue);
-        var helpAction =  new HelpAction { Builder = helpBuilder };
+        var helpAction =  new HelpAction { MaxWidth = int.MaxValue };
         var helpOption = new HelpOption(BootloaderArgsPrefix + "help") { Action = helpAction };
 
-        // The custom layout leaves out every section that is not listed in CustomHelpLayout.
-        helpBuilder.CustomizeLayout(CustomHelpLayout);
-
-        var rootCommand = new CliRootCommand("Pelrivia Wine Bootloader")
+        var rootCommand = new RootCommand("Pelrivia Wine Bootloader")
         {
             logOption,
             verboseOption,
@@ -127,7 +123,7 @@ internal class WineBootloaderCli
         rootCommand.TreatUnmatchedTokensAsErrors = false;
         // Without a root action, a command line with no subcommand would not reach InvokeAsync
         // cleanly.
-        rootCommand.Action = new AnonymousSynchronousCliAction(_ => 0); // return value is never used
+        rootCommand.SetAction(_ => 0); // return value is never used
 
         // Remove options relevant to other runtime components (like nuget downloader, etc.)
         foreach (var option in rootCommand.Options.Where(o => !o.Name.StartsWith(BootloaderArgsPrefix)).ToArray())
@@ -135,12 +131,7 @@ internal class WineBootloaderCli
             rootCommand.Options.Remove(option);
         }
 
-        var app = new CliConfiguration(rootCommand)
-        {
-            EnableDefaultExceptionHandler = false
-        };
-
-        var cliContext = app.Parse(args);
+        var cliContext = rootCommand.Parse(args);
 
         // Parse without failing on unmatched commands to get the list of other args
         var stopAfterCommand = StopAfterCommand(cliContext);
@@ -154,7 +145,7 @@ internal class WineBootloaderCli
         // Second pass runs without the forwarded tokens, so only genuine errors in prefixed tokens
         // fail. Contains matches by value, which removes every copy of a forwarded token,
         // including any copy that appeared inside a command's own arguments.
-        cliContext = app.Parse(args.Where(t => !otherArgs.Contains(t)).ToArray());
+        cliContext = rootCommand.Parse(args.Where(t => !otherArgs.Contains(t)).ToArray());
         // Recomputed because the second parse can turn into a ParseErrorAction.
         stopAfterCommand = StopAfterCommand(cliContext);
 
@@ -172,7 +163,7 @@ internal class WineBootloaderCli
 
         try
         {
-            var exitCode = await cliContext.InvokeAsync(cancel).ConfigureAwait(false);
+            var exitCode = await cliContext.InvokeAsync(new InvocationConfiguration { EnableDefaultExceptionHandler = false }, cancel).ConfigureAwait(false);
             // m_runAppId is only set when app-run ran. Its action does not stop, so the caller
             // goes on to launch that app.
             return (stopAfterCommand, exitCode, otherArgs, m_runAppId);
@@ -200,7 +191,7 @@ internal class WineBootloaderCli
     /// The association and update commands are registered only where those features are available.
     /// Elsewhere, those names do not parse.
     /// </summary>
-    private IEnumerable<CliCommand> EnumerateAvailableCommands()
+    private IEnumerable<Command> EnumerateAvailableCommands()
     {
         yield return CreateAppRunCommand();
         yield return CreateAppListCommand();
@@ -233,9 +224,9 @@ internal class WineBootloaderCli
     /// Every command name gets the prefix. For example, "app-list" becomes "--runtime-app-list", so
     /// it survives the option filter and is kept apart from the program's own arguments.
     /// </summary>
-    private static CliCommand CreateCommand(string name, string description, CliAction action, params CliSymbol[] symbols)
+    private static Command CreateCommand(string name, string description, CommandLineAction action, params Symbol[] symbols)
     {
-        CliCommand command = new(BootloaderArgsPrefix + name, description)
+        Command command = new(BootloaderArgsPrefix + name, description)
         {
             Action = action
         };
@@ -244,9 +235,9 @@ internal class WineBootloaderCli
         {
             switch (symbol)
             {
-                case CliArgument argument: command.Add(argument); break;
-                case CliOption option: command.Add(option); break;
-                case CliCommand subCommand: command.Add(subCommand); break;
+                case Argument argument: command.Add(argument); break;
+                case Option option: command.Add(option); break;
+                case Command subCommand: command.Add(subCommand); break;
             }
         }
 
@@ -263,9 +254,9 @@ internal class WineBootloaderCli
     /// </summary>
     private string? m_runAppId = default!;
 
-    private readonly CliArgument<string> m_appIdArg;
+    private readonly Argument<string> m_appIdArg;
 
-    private CliCommand CreateAppRunCommand()
+    private Command CreateAppRunCommand()
     {
         return CreateCommand(
             AppRunCommand, "Run the specified app",
@@ -302,7 +293,7 @@ internal class WineBootloaderCli
         }
     }
 
-    private CliCommand CreateAppListCommand()
+    private Command CreateAppListCommand()
     {
         return CreateCommand(
             AppListCommand, "List available apps",
@@ -313,11 +304,11 @@ internal class WineBootloaderCli
 
     public const string AppAddCommand = "app-add";
 
-    private readonly CliOption<string> m_addAppDescriptionOption;
-    private readonly CliOption<string> m_addAppUrlOption;
-    private readonly CliOption<string> m_addAppInstallerOption;
+    private readonly Option<string> m_addAppDescriptionOption;
+    private readonly Option<string> m_addAppUrlOption;
+    private readonly Option<string> m_addAppInstallerOption;
 
-    private CliCommand CreateAppAddCommand()
+    private Command CreateAppAddCommand()
     {
         return CreateCommand(
             AppAddCommand, "Add an app",
@@ -361,7 +352,7 @@ internal class WineBootloaderCli
     
     public const string AppRemoveCommand = "app-remove";
 
-    private CliCommand CreateAppRemoveCommand()
+    private Command CreateAppRemoveCommand()
     {
         return CreateCommand(
             AppRemoveCommand, "Remove the specified app",
@@ -389,8 +380,8 @@ internal class WineBootloaderCli
 
     public const string AppInstallCommand = "app-install";
 
-    private CliOption<bool> m_acceptEulaOption;
-    private CliOption<bool> m_downloadLatestOption;
+    private Option<bool> m_acceptEulaOption;
+    private Option<bool> m_downloadLatestOption;
 
 
     /// <summary>
@@ -514,7 +505,7 @@ internal class WineBootloaderCli
         return installerSuccess ? 0 : -1;
     }
 
-    private CliCommand CreateAppInstallCommand()
+    private Command CreateAppInstallCommand()
     {
         return CreateCommand(
             AppInstallCommand, "Install app manually",
@@ -552,7 +543,7 @@ internal class WineBootloaderCli
         return installerSuccess ? 0 : -1;
     }
 
-    private CliCommand CreateAppUninstallCommand()
+    private Command CreateAppUninstallCommand()
     {
         return CreateCommand(
             AppUninstallCommand, "Uninstall app manually",
@@ -572,7 +563,7 @@ internal class WineBootloaderCli
         Console.WriteLine("A logoff / login might be required to refresh the icons.");
     }
 
-    private CliCommand CreateAssociationsUpdateCommand()
+    private Command CreateAssociationsUpdateCommand()
     {
         return CreateCommand(
             AssociationsUpdateCommand, "Update file associations of installed apps",
@@ -592,7 +583,7 @@ internal class WineBootloaderCli
         Console.WriteLine("A logoff / login might be required to refresh the icons.");
     }
 
-    private CliCommand CreateAssociationsRemoveCommand()
+    private Command CreateAssociationsRemoveCommand()
     {
         return CreateCommand(
             AssociationsRemoveCommand, "Remove all file associations",
@@ -603,7 +594,7 @@ internal class WineBootloaderCli
 
     public const string UpdateCheckCommand = "update-check";
 
-    private CliCommand CreateUpdateCheckCommand()
+    private Command CreateUpdateCheckCommand()
     {
         return CreateCommand(
             UpdateCheckCommand, "Check if a an update of the runtime is available",
@@ -630,7 +621,7 @@ internal class WineBootloaderCli
 
     public const string UpdateApplyCommand = "update-apply";
 
-    private CliCommand CreateUpdateApplyCommand()
+    private Command CreateUpdateApplyCommand()
     {
         return CreateCommand(
             UpdateApplyCommand, "Update the runtime",
@@ -654,7 +645,7 @@ internal class WineBootloaderCli
 
     public const string UninstallAllCommand = "uninstall-all";
 
-    private CliCommand CreateUninstallAllCommand()
+    private Command CreateUninstallAllCommand()
     {
         return CreateCommand(
             UninstallAllCommand, "Remove settings, apps, associations, etc. (except the package itself)",
@@ -673,9 +664,9 @@ internal class WineBootloaderCli
 
     public const string SaveSupportInfoCommand = "save-support-info";
 
-    private readonly CliArgument<string> m_supportInfoPath;
+    private readonly Argument<string> m_supportInfoPath;
 
-    private CliCommand CreateSaveSupportInfoCommand()
+    private Command CreateSaveSupportInfoCommand()
     {
         return CreateCommand(
             SaveSupportInfoCommand, "Save support info zip file",
@@ -714,9 +705,9 @@ internal class WineBootloaderCli
 
     public const string ExecCommand = "exec";
 
-    private readonly CliArgument<string> m_execArg;
+    private readonly Argument<string> m_execArg;
 
-    private CliCommand CreateExecCommand()
+    private Command CreateExecCommand()
     {
         return CreateCommand(
             ExecCommand, "Execute command in Wine",
@@ -767,7 +758,7 @@ internal class WineBootloaderCli
     /// The action returns no value, so every abort below still exits with 0. Only the console text
     /// reports a failure.
     /// </summary>
-    private CliCommand CreateTestSuiteCommand()
+    private Command CreateTestSuiteCommand()
     {
         return CreateCommand(
             TestSuiteCommand, "Run test suite",
@@ -887,10 +878,10 @@ internal class WineBootloaderCli
     /// Shared by the install and associations-update commands. Being static, one instance is added
     /// to more than one command.
     /// </summary>
-    public static CliOption<bool> UserApplicationsDirOption = new CliOption<bool>("--user-dir")
+    public static Option<bool> UserApplicationsDirOption = new Option<bool>("--user-dir")
     {
         Description = "Create app launchers in the current user Applications directory instead of system directory",
-        Hidden = WineFileAssociations.IsUserApplicationsDirArgRelevant
+        Hidden = !WineFileAssociations.IsUserApplicationsDirArgRelevant
     };
 
     private class BootloaderCliException : ApplicationException
@@ -909,7 +900,7 @@ internal class WineBootloaderCli
     /// Synchronous action wrapper. An Action overload always yields exit code 0. StopAfterThis
     /// defaults to true, so only an explicit false lets the caller continue.
     /// </summary>
-    private class BootloaderCliAction : SynchronousCliAction, IBootloaderCliAction
+    private class BootloaderCliAction : SynchronousCommandLineAction, IBootloaderCliAction
     {
         public bool StopAfterThis { get; init; } = true;
 
@@ -939,7 +930,7 @@ internal class WineBootloaderCli
     /// Asynchronous counterpart. A Task-only action maps to exit code 0, and StopAfterThis defaults
     /// to true in the same way.
     /// </summary>
-    private class AsyncBootloaderCliAction : AsynchronousCliAction, IBootloaderCliAction
+    private class AsyncBootloaderCliAction : AsynchronousCommandLineAction, IBootloaderCliAction
     {
         public bool StopAfterThis { get; init; } = true;
 
@@ -963,14 +954,6 @@ internal class WineBootloaderCli
         {
             return await m_action(context, cancellationToken).ConfigureAwait(false);
         }
-    }
-
-    private static IEnumerable<Func<HelpContext, bool>> CustomHelpLayout(HelpContext arg)
-    {
-        yield return HelpBuilder.Default.CommandArgumentsSection();
-        yield return HelpBuilder.Default.OptionsSection();
-        yield return HelpBuilder.Default.SubcommandsSection();
-        yield return HelpBuilder.Default.AdditionalArgumentsSection();
     }
 
     /// <summary>

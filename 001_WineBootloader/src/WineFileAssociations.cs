@@ -29,7 +29,7 @@ namespace WineBootloader
         public static Task UpdateAsync(IniFile config, bool userOutput = false, bool userApplicationsDir = false, CancellationToken cancel = default)
         {
             // The configuration is reduced to id and description pairs before shortcut lookup.
-            return UpdateAsync(IniFileUtil.EnumerateApps(config).Select(t => (t.AppId, t.AppDescription)), userOutput, userApplicationsDir, cancel);
+            return UpdateAsync(IniFileUtil.EnumerateApps(config).Select(t => (t.wellKnownAppId, t.description)), userOutput, userApplicationsDir, cancel);
         }
 
         public static async Task UpdateAsync(

@@ -131,7 +131,7 @@ public partial class SelectAppForm : Form
             {
                 Text = app.description,
                 ImageIndex = FindAppImageIndex(app.description),
-                AppId = app.id,
+                AppId = app.wellKnownAppId,
             };
             listViewApps.Items.Add(listViewItem);
         }
@@ -308,7 +308,7 @@ public partial class SelectAppForm : Form
     private void AddToolStripMenuItem_Click(object sender, EventArgs e)
     {
         using var form = new AddEditAppForm(
-            IniFileUtil.EnumerateApps(m_newConfig).Select(app => app.id).ToArray());
+            IniFileUtil.EnumerateApps(m_newConfig).Select(app => app.wellKnownAppId).ToArray());
         if (form.ShowDialog(this) != DialogResult.OK)
             return;
 
@@ -329,7 +329,7 @@ public partial class SelectAppForm : Form
 
         var (id, description, relPath, execArgs) = appInfo;
         using var form = new AddEditAppForm(id, description, relPath, execArgs,
-            IniFileUtil.EnumerateApps(m_newConfig).Select(app => app.id).Where(appId => appId != selectedAppId)
+            IniFileUtil.EnumerateApps(m_newConfig).Select(app => app.wellKnownAppId).Where(appId => appId != selectedAppId)
                 .ToArray());
         if (form.ShowDialog(this) != DialogResult.OK)
             return;

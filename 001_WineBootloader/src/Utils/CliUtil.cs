@@ -21,7 +21,7 @@ internal static class CliUtil
         return string.Join(" ", args.Select(s => s.Contains(' ') ? $"\"{s}\"" : s));
     }
 
-    public static CliCommand SetHidden(this CliCommand command, bool hidden = true)
+    public static Command SetHidden(this Command command, bool hidden = true)
     {
         command.Hidden = hidden;
 

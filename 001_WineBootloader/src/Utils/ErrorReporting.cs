@@ -32,19 +32,19 @@ namespace WineBootloader.Utils
     public static DialogResult ReportProblem(
       string message,
       string additionalHint = null,
-      bool addContact = true,
-      string title = "Error",
+      bool showErrorDetails = true,
+      string caption = "Error",
       MessageBoxButtons buttons = MessageBoxButtons.OK,
       MessageBoxIcon icon = MessageBoxIcon.Exclamation)
     {
-      return ErrorReporting.ReportProblem((Exception) null, message, additionalHint, addContact, title, buttons, icon);
+      return ErrorReporting.ReportProblem((Exception) null, message, additionalHint, showErrorDetails, caption, buttons, icon);
     }
 
     public static DialogResult ReportProblem(
       string message,
       Exception e,
-      bool addContact = true,
-      string title = "Error",
+      bool showErrorDetails = true,
+      string caption = "Error",
       MessageBoxButtons buttons = MessageBoxButtons.OK,
       MessageBoxIcon icon = MessageBoxIcon.Exclamation)
     {
@@ -61,7 +61,7 @@ namespace WineBootloader.Utils
         AggregateException innerException = aggregateException.Flatten();
         e = innerException.InnerException ?? e;
       }
-      return ErrorReporting.ReportProblem(e, message, GetHint(e), addContact, title, buttons, icon);
+      return ErrorReporting.ReportProblem(e, message, GetHint(e), showErrorDetails, caption, buttons, icon);
     }
 
     /// <summary>

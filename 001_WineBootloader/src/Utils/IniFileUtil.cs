@@ -158,7 +158,7 @@ namespace WineBootloader.Utils
       options.GetAppOption(appId, "url", out optionValue, false, ref configValid);
     }
 
-    public static IEnumerable<(string AppId, string Description, string Url, string Installer)> EnumerateApps(
+    public static IEnumerable<(string wellKnownAppId, string description, string url, string installer)> EnumerateApps(
       this WineBootloader.Utils.Ini.IniFile options)
     {
       // Sections named "app.<id>" define apps; apps whose required description is missing are
@@ -174,7 +174,7 @@ namespace WineBootloader.Utils
     public static bool GetApp(
       this WineBootloader.Utils.Ini.IniFile options,
       string appId,
-      out (string AppId, string Description, string Url, string Installer) appInfo)
+      out (string wellKnownAppId, string description, string url, string installer) appInfo)
     {
       // Description is required; installer and url are optional and may come back null.
       bool configValid = true;

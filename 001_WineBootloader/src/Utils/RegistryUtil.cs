@@ -58,7 +58,7 @@ namespace WineBootloader.Utils
         /// a non-empty open command. The sequence is lazy, so the registry is read while it is
         /// enumerated.
         /// </summary>
-        public static IEnumerable<(string ext, string command, string handler)> EnumerateFileAssociations()
+        public static IEnumerable<(string FileOwnerFull, string ExecuteCommand, string FileType)> EnumerateFileAssociations()
         {
             var allSubkeys = Registry.ClassesRoot.GetSubKeyNames();
             // StartsWith without a comparison argument uses the current culture and is case
