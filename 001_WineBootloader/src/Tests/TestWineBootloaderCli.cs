@@ -84,5 +84,44 @@ namespace WineBootloader.Tests
             Assert.That(output, Does.Contain("Executing '" + folder + "/run.sh hi'"));
             Assert.That(File.ReadAllText(Path.Combine(folder, "out")), Is.EqualTo("hi\n"));
         }
+
+        [Test]
+        public void TestSaveSupportInfo()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var sessionLogDir = Path.Combine(folder, "logs", "session");
+            Directory.CreateDirectory(sessionLogDir);
+            File.WriteAllText(Path.Combine(sessionLogDir, "bootloader.log"), "log line");
+            var zipPath = Path.Combine(folder, "info.zip");
+            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMESESSIONLOGDIR", sessionLogDir);
+            try
+            {
+                var config = new IniFile();
+                Run(config, "--runtime-app-add", "myapp", "--description", "My App", "--url", "http://127.0.0.1:1/x.msi");
+                var (exitCode, output) = Run(config, "--runtime-save-support-info", zipPath);
+                Assert.That(exitCode, Is.EqualTo(0));
+                Assert.That(output, Does.Contain("Support info saved to " + zipPath));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMESESSIONLOGDIR", null);
+            }
+
+            using var zip = System.IO.Compression.ZipFile.OpenRead(zipPath);
+            string Read(string name) => new StreamReader(zip.GetEntry(name)!.Open()).ReadToEnd();
+            Assert.That(Read("runtime-info.txt"), Does.Contain("kernel_ver        : " + Environment.OSVersion.Version.ToString(3)));
+            Assert.That(Read("settings/nunit3-console.ini"), Does.Contain("description=My App"));
+            Assert.That(Read("logs/session/bootloader.log"), Does.StartWith("log line"));
+        }
+
+        [Test]
+        public void TestSaveSupportInfoRefusesExistingFile()
+        {
+            var zipPath = Path.GetTempFileName();
+            var (exitCode, output) = Run(new IniFile(), "--runtime-save-support-info", zipPath);
+            Assert.That(exitCode, Is.EqualTo(1));
+            Assert.That(output, Does.Contain("WARNING: File " + zipPath + " already exists"));
+            Assert.That(new FileInfo(zipPath).Length, Is.EqualTo(0));
+        }
     }
 }

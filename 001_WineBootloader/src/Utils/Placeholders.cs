@@ -14,13 +14,6 @@ namespace WineBootloader.Utils
 
         public static Task<bool> UninstallAsync(string description, CancellationToken cancel = default) => throw new NotImplementedException();
     }
-
-    internal static class SupportInfoUtil
-    {
-        public static Task SaveAsync(string zipPath, CancellationToken cancel = default) => throw new NotImplementedException();
-
-        public static string GetDefaultSupportInfoDirectory() => throw new NotImplementedException();
-    }
 }
 
 namespace WineBootloader
