@@ -6,16 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using WineBootloader.Utils.Ini;
 
-namespace WineBootloader.Utils
-{
-    internal static class InstallerUtil
-    {
-        public static Task<bool> InstallAsync(string installerPath, string description, CancellationToken cancel = default) => throw new NotImplementedException();
-
-        public static Task<bool> UninstallAsync(string description, CancellationToken cancel = default) => throw new NotImplementedException();
-    }
-}
-
 namespace WineBootloader
 {
     internal static class WineFileAssociationsOsx
@@ -32,20 +22,6 @@ namespace WineBootloader
 
 namespace WineBootloader.Ui
 {
-    public class EulaForm : Form
-    {
-        public static string EulaRawText => throw new NotImplementedException();
-
-        public EulaForm(string appName) => throw new NotImplementedException();
-    }
-
-    public class DownloadProgressForm : Form
-    {
-        public DownloadProgressForm(string description) => throw new NotImplementedException();
-
-        public void UpdateProgress(int percent, double megabytes) => throw new NotImplementedException();
-    }
-
     public class AddEditAppForm : Form
     {
         public AddEditAppForm(string[] existingAppIds) => throw new NotImplementedException();

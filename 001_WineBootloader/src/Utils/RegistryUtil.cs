@@ -61,9 +61,9 @@ namespace WineBootloader.Utils
         public static IEnumerable<(string FileOwnerFull, string ExecuteCommand, string FileType)> EnumerateFileAssociations()
         {
             var allSubkeys = Registry.ClassesRoot.GetSubKeyNames();
-            // StartsWith without a comparison argument uses the current culture and is case
-            // sensitive.
-            var pelriviaFileAssociations = allSubkeys.Where(n => n.StartsWith("Pelrivia")).ToArray();
+            // Registry key names ignore case, and some registries (Mono's) hand them back in
+            // lower case.
+            var pelriviaFileAssociations = allSubkeys.Where(n => n.StartsWith("Pelrivia", StringComparison.OrdinalIgnoreCase)).ToArray();
 
             foreach(var extension in allSubkeys.Where(s => s.StartsWith(".")))
             {
@@ -75,7 +75,7 @@ namespace WineBootloader.Utils
 
                 var associationValue = associationKey.GetValue("") as string;
                 // A null default value never matches, since subkey names are not null.
-                if(!pelriviaFileAssociations.Contains(associationValue))
+                if(!pelriviaFileAssociations.Contains(associationValue, StringComparer.OrdinalIgnoreCase))
                 {
                     continue;
                 }

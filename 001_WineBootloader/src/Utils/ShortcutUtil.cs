@@ -37,21 +37,14 @@ internal static class ShortcutUtil
     }
 
     /// <summary>
-    /// Picks the shortcut named as the description, or as the description followed by a version;
-    /// a description that ends in a version also matches the longer versions that start with it.
-    /// The exact name wins, otherwise the highest version. A shortcut whose target cannot be
+    /// Picks the best match of OrderMatches among the shortcuts. A shortcut whose target cannot be
     /// resolved is no match.
     /// </summary>
     public static bool FindAppShortcut(string description, IEnumerable<string> shortcuts, Func<string, string> resolver, out string target, out string targetDescription, out string shortcut)
     {
-        var candidates = shortcuts
-            .Select(path => (path, name: Path.GetFileNameWithoutExtension(path.Substring(path.LastIndexOfAny(PathSeparators) + 1))))
-            .Select(t => (t.path, t.name, version: MatchName(description, t.name)))
-            .Where(t => t.version != null)
-            .OrderByDescending(t => t.version!.Length == 0)
-            .ThenByDescending(t => t.version, VersionComparer.Instance);
+        var names = shortcuts.Select(path => (path, name: Path.GetFileNameWithoutExtension(path.Substring(path.LastIndexOfAny(PathSeparators) + 1))));
 
-        foreach (var (path, name, _) in candidates)
+        foreach (var (path, name) in OrderMatches(description, names, t => t.name))
         {
             var resolved = resolver(path);
             if (string.IsNullOrEmpty(resolved))
@@ -70,10 +63,25 @@ internal static class ShortcutUtil
     }
 
     /// <summary>
+    /// The items named as the description, or as the description followed by a version; a
+    /// description that ends in a version also matches the longer versions that start with it.
+    /// The exact name comes first, then the highest version.
+    /// </summary>
+    public static IEnumerable<T> OrderMatches<T>(string description, IEnumerable<T> items, Func<T, string> getName)
+    {
+        return items
+            .Select(item => (item, version: MatchName(description, getName(item))))
+            .Where(t => t.version != null)
+            .OrderByDescending(t => t.version!.Length == 0)
+            .ThenByDescending(t => t.version, VersionComparer.Instance)
+            .Select(t => t.item);
+    }
+
+    /// <summary>
     /// Returns the name's version components when it matches the description (none for the
     /// exact name), or null when it does not match.
     /// </summary>
-    internal static long[]? MatchName(string description, string name)
+    private static long[]? MatchName(string description, string name)
     {
         if (string.Equals(description, name, StringComparison.OrdinalIgnoreCase))
             return Array.Empty<long>();
