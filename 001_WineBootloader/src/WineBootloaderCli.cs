@@ -654,6 +654,10 @@ internal class WineBootloaderCli
                 {
                     await WineFileAssociations.CleanupAsync(jl, true, cancel).ConfigureAwait(false);
 
+                    // The runtime folder holds the apps, their data and the logs; the package
+                    // itself lies elsewhere and stays.
+                    DirectoryUtil.DeleteRecursively(WineUtil.FromNativePath(WineUtil.GetRuntimeDir()!), (path, e) => Console.WriteLine($"WARNING: Failed to delete {path} (Reason: {e.Message})"));
+
                     Console.WriteLine("Removed " + WineUtil.ToNativePath(WineUtil.GetRuntimeDir()));
                     Console.WriteLine();
                     Console.WriteLine("A logoff / login might be required to refresh the icons.");

@@ -405,16 +405,17 @@ internal static class WineFileAssociationsLinux
         }
 
         var lines = File.ReadAllLines(mimeAppsFilePath);
-        // The text has no trailing dot, so Contains also matches other ids that start with this
-        // one. For example, id "ab" removes lines for "abc" as well.
+        // The dot after the id ends it, so id "ab" keeps the lines of "abc". An empty id keeps the
+        // text without it, which matches every app's lines.
         var mimeType = $"application/vnd.pelrivia.{appId}";
-        if (!lines.Any(s => s.Contains(mimeType)))
+        var mimeTypePrefix = appId.Length > 0 ? mimeType + "." : mimeType;
+        if (!lines.Any(s => s.Contains(mimeTypePrefix)))
         {
             return;
         }
 
         File.WriteAllText(mimeAppsFilePath,
-            string.Concat(lines.Where(s => !s.Contains(mimeType)).Select(s => s + "\n")));
+            string.Concat(lines.Where(s => !s.Contains(mimeTypePrefix)).Select(s => s + "\n")));
         console($"Removed {mimeType} entries from {WineUtil.ToNativePath(mimeAppsFilePath)}");
     }
 

@@ -11,10 +11,9 @@ namespace WineBootloader.Tests
     using WineBootloader.Utils.Ini;
 
     /// <summary>
-    /// Installing and uninstalling the test application (Data/FakeApp.cs) through the command
-    /// line, as a user does.
+    /// Tests that install the test application (Data/FakeApp.cs) and remove it afterwards.
     /// </summary>
-    class TestInstall
+    abstract class FakeAppTests
     {
         internal const string Description = "Fake App";
 
@@ -36,7 +35,9 @@ namespace WineBootloader.Tests
         [SetUp]
         public void SetUp()
         {
-            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEDATADIR", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+            var runtimeDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEDIR", runtimeDir);
+            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEDATADIR", Path.Combine(runtimeDir, "data"));
         }
 
         [TearDown]
@@ -53,6 +54,41 @@ namespace WineBootloader.Tests
             return config;
         }
 
+        /// <summary>
+        /// Serves one file over HTTP on 127.0.0.1 until disposed.
+        /// </summary>
+        internal static IDisposable ServeFile(string path, out string url)
+        {
+            var port = new Random().Next(20000, 40000);
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            url = $"http://127.0.0.1:{port}/{Path.GetFileName(path)}";
+            new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        var bytes = File.ReadAllBytes(path);
+                        context.Response.ContentLength64 = bytes.Length;
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { /* stopped */ }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+    }
+
+    /// <summary>
+    /// Installing and uninstalling the test application (Data/FakeApp.cs) through the command
+    /// line, as a user does.
+    /// </summary>
+    class TestInstall : FakeAppTests
+    {
         [Test]
         public void TestInstallRefusesWithoutEula()
         {
@@ -111,34 +147,6 @@ namespace WineBootloader.Tests
             Assert.That(exitCode, Is.EqualTo(0));
             Assert.That(output, Does.Not.Contain("ERROR").And.Not.Contain("Failed").And.Contain("Shortcut found").And.Contain("Associations found"));
             Assert.That(output.Split(new[] { "Success" }, StringSplitOptions.None), Has.Length.EqualTo(5));
-        }
-
-        /// <summary>
-        /// Serves one file over HTTP on 127.0.0.1 until disposed.
-        /// </summary>
-        internal static IDisposable ServeFile(string path, out string url)
-        {
-            var port = new Random().Next(20000, 40000);
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            url = $"http://127.0.0.1:{port}/{Path.GetFileName(path)}";
-            new Thread(() =>
-            {
-                try
-                {
-                    while (listener.IsListening)
-                    {
-                        var context = listener.GetContext();
-                        var bytes = File.ReadAllBytes(path);
-                        context.Response.ContentLength64 = bytes.Length;
-                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) { /* stopped */ }
-            }) { IsBackground = true }.Start();
-            return listener;
         }
     }
 }
