@@ -141,6 +141,11 @@ public class IconImage
             (Image, Transparent, PixelBitCount) = DecodeDib(data);
         }
         Size = Image.Size;
+        // Icons are drawn at screen resolution; new bitmaps have none here.
+        if (Image.HorizontalResolution <= 0)
+            Image.SetResolution(96, 96);
+        if (Transparent.HorizontalResolution <= 0)
+            Transparent.SetResolution(96, 96);
     }
 
     public Size Size { get; }
