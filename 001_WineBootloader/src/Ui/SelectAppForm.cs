@@ -75,7 +75,7 @@ public partial class SelectAppForm : Form
         {
             DialogResult.OK => DialogResult.Yes,
             _ => MessageBox.Show(
-                     "There are unsaved configuration changes.\n\nWould you like ot save the changes?",
+                     "There are unsaved configuration changes.\n\nWould you like to save the changes?",
                      "Save changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question),
         };
 
