@@ -32,7 +32,7 @@ namespace WineBootloader.Ui
             this.label.Name = "label";
             this.label.Size = new System.Drawing.Size(210, 13);
             this.label.TabIndex = 0;
-            this.label.Text = "An update of the Pelrivia runtime is availabe.";
+            this.label.Text = "An update of the Pelrivia runtime is available.";
             // 
             // pictureBoxInfo
             // 
