@@ -13,7 +13,7 @@ namespace WineBootloader.Tests
     /// </summary>
     class TestLinuxIntegration : FakeAppTests
     {
-        private static readonly string Root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", "..", ".."));
+        internal static readonly string Root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", "..", ".."));
 
         private static readonly string Home = Environment.GetEnvironmentVariable("HOME")!;
 

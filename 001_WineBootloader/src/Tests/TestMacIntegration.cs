@@ -59,9 +59,8 @@ namespace WineBootloader.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var bundle = Path.Combine(folder, "Pelrivia Runtime.app");
-            var root = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", "..", "..");
             Directory.CreateDirectory(folder);
-            using (var copy = Process.Start("cp", $"-r \"{root}/stubs/mac/Pelrivia Runtime.app\" \"{folder}/\"")!)
+            using (var copy = Process.Start("cp", $"-r \"{TestLinuxIntegration.Root}/stubs/mac/Pelrivia Runtime.app\" \"{folder}/\"")!)
                 copy.WaitForExit();
             Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", bundle);
 
