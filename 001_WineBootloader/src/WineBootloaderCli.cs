@@ -742,10 +742,8 @@ internal class WineBootloaderCli
                     Console.WriteLine("Executing '" + fileName + " " + arguments + "'");
 
                     var processStartInfo = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false };
-                    // The working directory is taken from the full command line, arguments
-                    // included. For "winecfg /v", the directory part is "winecfg ", not the
-                    // program's folder.
-                    processStartInfo.WorkingDirectory = Path.GetDirectoryName(commandLine) ?? "";
+                    // The working directory is the program's folder; for "winecfg /v" it is empty.
+                    processStartInfo.WorkingDirectory = Path.GetDirectoryName(fileName) ?? "";
 
                     var process = Process.Start(processStartInfo);
                     // Blocks until the started program exits. The program's exit code is not

@@ -88,20 +88,19 @@ internal static class WineFileAssociationsLinux
 
         var bundlePath = WineUtil.GetRuntimeBundleDir();
         // The script embeds paths at write time. If the bundle moves, the script fails and tells
-        // the user to rerun the update. Values go in unquoted, so a path with spaces splits into
-        // words in bash.
+        // the user to rerun the update.
         var appScript = $"""
                          #!/bin/bash
                          # {description}
                          app_id={appId}
                          app_description="{description}"
                          appimage_filename={Path.GetFileName(bundlePath)}
-                         appimage_directory={WineUtil.ToNativePath(Path.GetDirectoryName(bundlePath)!)}
+                         appimage_directory="{WineUtil.ToNativePath(Path.GetDirectoryName(bundlePath)!)}"
                          appimage_filepath=$appimage_directory/$appimage_filename
                          appimage_url=https://downloads.example/$appimage_filename
 
-                         if [ -f $appimage_filepath ]; then
-                             {GetRuntimeInPlaceEnvVar()} $appimage_filepath {GetAppImageExtractAndRun()} --runtime-app-run $app_id "$@"
+                         if [ -f "$appimage_filepath" ]; then
+                             {GetRuntimeInPlaceEnvVar()} "$appimage_filepath" {GetAppImageExtractAndRun()} --runtime-app-run $app_id "$@"
                          else
                          	if [ -t 0 ] ; then
                          		echo "$appimage_filepath not found."

@@ -28,7 +28,11 @@ namespace WineBootloader.Tests
         [Test]
         public void TestAssociationsUpdateAndCleanup()
         {
-            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", Path.Combine(Root, "stubs", "runtime", "pelrivia-runtime"));
+            // The runtime lies in a folder whose name holds a space: a link to the repository.
+            var spaced = Path.Combine(Home, "My Apps");
+            if (!Directory.Exists(spaced))
+                Process.Start("ln", $"-s \"{Root}\" \"{spaced}\"")!.WaitForExit();
+            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", Path.Combine(spaced, "stubs", "runtime", "pelrivia-runtime"));
             Install();
             var config = Config(Setup.Value);
             // The launcher's bootloader reads the settings file.

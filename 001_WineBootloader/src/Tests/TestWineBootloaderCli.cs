@@ -79,10 +79,11 @@ namespace WineBootloader.Tests
             File.WriteAllText(Path.Combine(folder, "run.sh"), "#!/bin/sh\necho \"$1\" > out\n");
             System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(folder, "run.sh")).WaitForExit();
 
-            var (exitCode, output) = Run(new IniFile(), "--runtime-exec", folder + "/run.sh hi");
+            // A path among the arguments; "out" lands in the program's folder.
+            var (exitCode, output) = Run(new IniFile(), "--runtime-exec", folder + "/run.sh /tmp/x.txt");
             Assert.That(exitCode, Is.EqualTo(0));
-            Assert.That(output, Does.Contain("Executing '" + folder + "/run.sh hi'"));
-            Assert.That(File.ReadAllText(Path.Combine(folder, "out")), Is.EqualTo("hi\n"));
+            Assert.That(output, Does.Contain("Executing '" + folder + "/run.sh /tmp/x.txt'"));
+            Assert.That(File.ReadAllText(Path.Combine(folder, "out")), Is.EqualTo("/tmp/x.txt\n"));
         }
 
         [Test]
