@@ -257,8 +257,8 @@ public static class WineBootloaderApp
         var curBuildNum = int.TryParse(kernelKey.GetValue("CurrentBuild") as string, out var _curBuildNum) ? _curBuildNum : int.MaxValue;
         var curBuildNumNum = int.TryParse(kernelKey.GetValue("CurrentBuildNumber") as string, out var _curBuildNumNum) ? _curBuildNumNum : int.MaxValue;
 
-        var curMajorVersionNumber = (int)kernelKey.GetValue("CurrentMajorVersionNumber");
-        var curMinorVersionNumber = (int)kernelKey.GetValue("CurrentMinorVersionNumber");
+        var curMajorVersionNumber = (int?)kernelKey.GetValue("CurrentMajorVersionNumber");
+        var curMinorVersionNumber = (int?)kernelKey.GetValue("CurrentMinorVersionNumber");
         var curVersion = (string)kernelKey.GetValue("CurrentVersion");
 
         if (curMajorVersionNumber != 10 || curMinorVersionNumber != 0 || curVersion != "10.0" || curBuildNum > winMaxBuildNumber || curBuildNumNum > winMaxBuildNumber)
@@ -337,7 +337,7 @@ public static class WineBootloaderApp
             MessageBoxIcon.Information) != DialogResult.Yes)
         return null;
 
-    var tempPath = Path.Combine(Path.GetTempPath(), "installer");
+    var tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     string? installerPath = null;
     while (true)
     {
@@ -354,7 +354,7 @@ public static class WineBootloaderApp
         progressDialog.Show();
         progressDialog.Closed += (_, _) => cancelSource.Cancel();
 
-        var downloadedInstaller = await HttpDownloader.DownloadAsync(url, tempPath, (bytes, percent) => { progressDialog.UpdateProgress(percent, bytes / 1024d / 1024d); }, cancelSource.Token).ConfigureAwait(false);
+        var downloadedInstaller = await HttpDownloader.DownloadAsync(url, tempPath, (bytes, percent) => { progressDialog.UpdateProgress(percent, bytes / 1024d / 1024d); }, cancelSource.Token).ConfigureAwait(true);
 
         cancelSource.Token.ThrowIfCancellationRequested();
         installerPath = downloadedInstaller.FullName;

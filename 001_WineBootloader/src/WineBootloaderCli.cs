@@ -424,9 +424,10 @@ internal class WineBootloaderCli
                 throw new BootloaderCliException("No download URL specified for app '" + appId + "'");
             }
 
-            // This starts as a directory under the temp path. After a successful download it is
-            // replaced by the downloaded file's full path.
-            installer = Path.Combine(Path.GetTempPath(), "installer");
+            // This starts as a directory of a random name under the temp path, which no one else
+            // can know beforehand. After a successful download it is replaced by the downloaded
+            // file's full path.
+            installer = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
             if (!Directory.Exists(installer))
             {
@@ -453,14 +454,14 @@ internal class WineBootloaderCli
             }
             catch (OperationCanceledException)
             {
-                // installer still holds whatever path was last assigned when the download threw.
-                if (deleteInstaller) FileUtil.Delete(installer);
+                // installer still holds the download folder when the download threw.
+                if (deleteInstaller) DirectoryUtil.DeleteRecursively(installer);
 
                 return -1;
             }
             catch (Exception e)
             {
-                if (deleteInstaller) FileUtil.Delete(installer);
+                if (deleteInstaller) DirectoryUtil.DeleteRecursively(installer);
 
                 Console.WriteLine("ERROR: Failed to download latest installer from URL: " + appInfo.url);
                 Console.WriteLine("Hint: " + e.Message);
@@ -497,7 +498,7 @@ internal class WineBootloaderCli
         // clean up temp directory before exiting
         if (deleteInstaller)
         {
-            FileUtil.Delete(installer);
+            DirectoryUtil.DeleteRecursively(Path.GetDirectoryName(installer));
         }
 
         Console.WriteLine(installerSuccess ? "Installation completed successfully" : "Installation failed");
@@ -654,10 +655,15 @@ internal class WineBootloaderCli
                 {
                     await WineFileAssociations.CleanupAsync(jl, true, cancel).ConfigureAwait(false);
 
-                    // The runtime folder holds the apps, their data and the logs; the package
-                    // itself lies elsewhere and stays.
-                    DirectoryUtil.DeleteRecursively(WineUtil.FromNativePath(WineUtil.GetRuntimeDir()!), (path, e) => Console.WriteLine($"WARNING: Failed to delete {path} (Reason: {e.Message})"));
+                    // The settings folder holds the settings and the list of apps; the runtime
+                    // folder holds the apps' data and the logs. The package itself lies elsewhere
+                    // and stays.
+                    var settingsDir = SpecialFolders.GetAppDataPath();
+                    Action<string, Exception> warn = (path, e) => Console.WriteLine($"WARNING: Failed to delete {path} (Reason: {e.Message})");
+                    DirectoryUtil.DeleteRecursively(settingsDir, warn);
+                    DirectoryUtil.DeleteRecursively(WineUtil.FromNativePath(WineUtil.GetRuntimeDir()!), warn);
 
+                    Console.WriteLine("Removed " + WineUtil.ToNativePath(settingsDir));
                     Console.WriteLine("Removed " + WineUtil.ToNativePath(WineUtil.GetRuntimeDir()));
                     Console.WriteLine();
                     Console.WriteLine("A logoff / login might be required to refresh the icons.");
@@ -745,7 +751,7 @@ internal class WineBootloaderCli
                     // The working directory is the program's folder; for "winecfg /v" it is empty.
                     processStartInfo.WorkingDirectory = Path.GetDirectoryName(fileName) ?? "";
 
-                    var process = Process.Start(processStartInfo);
+                    using var process = Process.Start(processStartInfo);
                     // Blocks until the started program exits. The program's exit code is not
                     // returned; the action's exit code is 0.
                     process?.WaitForExit();

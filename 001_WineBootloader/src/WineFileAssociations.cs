@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
@@ -67,10 +68,10 @@ namespace WineBootloader
                 var associationsFiltered = RegistryUtil.EnumerateFileAssociations()
                                                        .Select(association =>
                                                        {
-                                                           // Matches by substring of the command line, so the
-                                                           // first exe whose bare name appears anywhere in the
-                                                           // command wins.
-                                                           var exe = exes.FirstOrDefault(exe => association.ExecuteCommand.Contains(exe.NameWithoutExt));
+                                                           // The first exe whose bare name stands in the command
+                                                           // as a file name (after a separator or quote, before
+                                                           // its extension, a quote or a space) wins.
+                                                           var exe = exes.FirstOrDefault(exe => Regex.IsMatch(association.ExecuteCommand, $@"(^|[\\/""]){Regex.Escape(exe.NameWithoutExt)}(\.\w+)?([""\s]|$)"));
                                                            // No exe matched; yield the default tuple so the
                                                            // Where below drops it.
                                                            if (exe.FullPath == null)

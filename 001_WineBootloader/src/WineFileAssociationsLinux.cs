@@ -88,14 +88,14 @@ internal static class WineFileAssociationsLinux
 
         var bundlePath = WineUtil.GetRuntimeBundleDir();
         // The script embeds paths at write time. If the bundle moves, the script fails and tells
-        // the user to rerun the update.
+        // the user to rerun the update. Texts go in single quotes, each ' written as '\''.
         var appScript = $"""
                          #!/bin/bash
                          # {description}
                          app_id={appId}
-                         app_description="{description}"
+                         app_description='{description.Replace("'", @"'\''")}'
                          appimage_filename={Path.GetFileName(bundlePath)}
-                         appimage_directory="{WineUtil.ToNativePath(Path.GetDirectoryName(bundlePath)!)}"
+                         appimage_directory='{WineUtil.ToNativePath(Path.GetDirectoryName(bundlePath)!)?.Replace("'", @"'\''")}'
                          appimage_filepath=$appimage_directory/$appimage_filename
                          appimage_url=https://downloads.example/$appimage_filename
 
@@ -263,12 +263,16 @@ internal static class WineFileAssociationsLinux
         // A missing file starts with the "[Added Associations]" header so the appended line sits
         // inside a section.
         var lines = File.Exists(mimeAppsFilePath) ? File.ReadAllLines(mimeAppsFilePath) : ["[Added Associations]"];
-        // Any line mentioning this MIME type is dropped, then one fresh line is appended, so
-        // repeated updates leave a single entry. The new line always goes at the end of the file,
-        // whichever section it lands in.
+        // The line of this MIME type is dropped (not those of longer types that start alike,
+        // such as ".docx" for ".doc"), then one fresh line goes right below the
+        // "[Added Associations]" header, which is appended when missing, so repeated updates
+        // leave a single entry.
         var sLines = lines
-            .Where(l => !l.Contains(mimeType))
-            .Append(mimeBlock);
+            .Where(l => !l.StartsWith(mimeType + "="))
+            .ToList();
+        if (!sLines.Contains("[Added Associations]"))
+            sLines.Add("[Added Associations]");
+        sLines.Insert(sLines.IndexOf("[Added Associations]") + 1, mimeBlock);
         // Each line gets a trailing "\n", including the last, so the file always ends with a
         // newline.
         File.WriteAllText(mimeAppsFilePath, string.Concat(sLines.Select(s => s + "\n")));
@@ -285,14 +289,13 @@ internal static class WineFileAssociationsLinux
             <?xml version="1.0" encoding="UTF-8"?>
             <mime-info xmlns="http://www.freedesktop.org/standards/shared-mime-info">
             """);
-        // The values are inserted into XML without escaping, so a description with "<" or "&"
-        // gives invalid XML.
+        // The description is escaped, so one with "<" or "&" still gives valid XML.
         foreach (var (ext, desc) in exts)
         {
             xmlBuilder.AppendLine(
                 $"""
                    <mime-type type="application/vnd.pelrivia.{appId}.{ext}">
-                 	<comment>{desc}</comment>
+                 	<comment>{System.Security.SecurityElement.Escape(desc)}</comment>
                  	<icon name="com.pelrivia.{appId}"/>
                  	<glob pattern="*.{ext}"/>
                    </mime-type>

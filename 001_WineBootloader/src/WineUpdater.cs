@@ -161,9 +161,8 @@ internal static class WineUpdater
         {
             Log.Logger.Info("Checking for update...");
 
-            // Runs interactively, so the native updater may show its own window even from a
-            // background check.
-            var available = await CheckForUpdateAsync(true, updateUrl, cancel).ConfigureAwait(false);
+            // Runs non-interactively, so the native updater shows no window of its own.
+            var available = await CheckForUpdateAsync(false, updateUrl, cancel).ConfigureAwait(false);
 
             Log.Logger.Info(available ? "Update available" : "No update available");
 

@@ -35,7 +35,7 @@ internal static class WineUsbSetupLinux
     /// </summary>
     public static void Execute()
     {
-        if (!Directory.Exists(LinuxUdevRulesPath))
+        if (!Directory.Exists(WineUtil.FromNativePath(LinuxUdevRulesPath)))
         {
             return;
         }

@@ -75,15 +75,18 @@ class WineNativeExec {
         string runnerPath = Path.Combine(getToolsDir()!, "winexec.exe");
         string outputFilePath = GetRandomTempFile();
         string exitFilePath = GetRandomTempFile();
+        // The runner gets the native temp paths; this side opens them by their Windows paths.
+        string outputFile = FromNativePath(outputFilePath);
+        string exitFile = FromNativePath(exitFilePath);
         try {
             var cmd = PrepareCommand(args);
             // The output file must exist before it is opened for reading below;
             // FileShare.ReadWrite there lets the runner keep writing to it.
-            File.Create(outputFilePath).Dispose();
+            File.Create(outputFile).Dispose();
             // The runner receives the two temp paths in native form, followed by the prepared
             // command line.
-            Process.Start(runnerPath, outputFilePath + " " + exitFilePath + " " + cmd);
-            using FileStream outputStream = new(outputFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            using var runner = Process.Start(runnerPath, outputFilePath + " " + exitFilePath + " " + cmd);
+            using FileStream outputStream = new(outputFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             using StreamReader outputReader = new(outputStream);
             // Polls the shared file until the exit file exists and one more read after a short
             // wait returns nothing, so output written just before exit is not lost.
@@ -92,7 +95,7 @@ class WineNativeExec {
                 if(string.IsNullOrEmpty(line)) {
                     // Existence is sampled before the delay, so any output written during the
                     // delay is still read before stopping.
-                    var ended = File.Exists(exitFilePath);
+                    var ended = File.Exists(exitFile);
                     await Task.Delay(50, cancel).ConfigureAwait(false);
                     line = await outputReader.ReadToEndAsync().ConfigureAwait(false);
                     if(ended && string.IsNullOrEmpty(line))
@@ -102,17 +105,17 @@ class WineNativeExec {
             }
             // The file is read again in full for the returned output; the streamed copy only went
             // to the console.
-            var output = File.ReadAllText(outputFilePath).Trim('\n', '\r', ' ');
+            var output = File.ReadAllText(outputFile).Trim('\n', '\r', ' ');
             // An unreadable or non-numeric exit file yields Int32.MinValue rather than an
             // exception.
-            if(int.TryParse(File.ReadAllText(exitFilePath), out var exitCode))
+            if(int.TryParse(File.ReadAllText(exitFile), out var exitCode))
                 return new(exitCode, output);
             else
                 return new(Int32.MinValue, output);
         }
         finally {
-            FileUtil.Delete(outputFilePath);
-            FileUtil.Delete(exitFilePath);
+            FileUtil.Delete(outputFile);
+            FileUtil.Delete(exitFile);
         }
     }
 
@@ -156,8 +159,9 @@ class WineNativeExec {
         catch(EntryPointNotFoundException) {
             try {
                 // Without the conversion export, the path is resolved under the drive that maps
-                // the native root, with slashes turned into backslashes.
-                return Path.GetFullPath(Path.Combine(WineNativeOsDrive, nativePath)).Replace("/", "\\");
+                // the native root, with slashes turned into backslashes. The drive is put in front
+                // rather than combined, since an absolute path would drop it.
+                return Path.GetFullPath(WineNativeOsDrive + nativePath).Replace("/", "\\");
             }
             catch {
             }
@@ -196,7 +200,8 @@ class WineNativeExec {
             return windowsPath;
         }
         // Other drives fall back to a path under the prefix's dosdevices directory; a missing
-        // prefix gives a relative path.
-        return Path.Combine(GetWinePrefixPathNative() ?? "", "dosdevices", windowsPath).Replace("\\", "/");
+        // prefix gives a relative path. The full Windows path is appended, since combining it
+        // would drop the folders before it.
+        return (Path.Combine(GetWinePrefixPathNative() ?? "", "dosdevices") + "\\" + windowsPath).Replace("\\", "/");
     }
 }

@@ -3,6 +3,7 @@ namespace WineBootloader.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Threading;
     using NUnit.Framework;
@@ -55,15 +56,16 @@ namespace WineBootloader.Tests
         }
 
         /// <summary>
-        /// Serves one file over HTTP on 127.0.0.1 until disposed.
+        /// Serves one file over HTTP on 127.0.0.1 until disposed, to user "user" with password
+        /// "p@ss", written escaped in the URL.
         /// </summary>
         internal static IDisposable ServeFile(string path, out string url)
         {
             var port = new Random().Next(20000, 40000);
-            var listener = new HttpListener();
+            var listener = new HttpListener { AuthenticationSchemes = AuthenticationSchemes.Basic };
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
-            url = $"http://127.0.0.1:{port}/{Path.GetFileName(path)}";
+            url = $"http://user:p%40ss@127.0.0.1:{port}/{Path.GetFileName(path)}";
             new Thread(() =>
             {
                 try
@@ -71,6 +73,7 @@ namespace WineBootloader.Tests
                     while (listener.IsListening)
                     {
                         var context = listener.GetContext();
+                        context.Response.StatusCode = ((HttpListenerBasicIdentity)context.User.Identity).Password == "p@ss" ? 200 : 403;
                         var bytes = File.ReadAllBytes(path);
                         context.Response.ContentLength64 = bytes.Length;
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -128,15 +131,25 @@ namespace WineBootloader.Tests
             Assert.That(output, Does.Contain("Installation failed"));
         }
 
+        /// <summary>
+        /// The download goes to a folder of its own, removed afterwards; an "installer" folder
+        /// already in the temp folder is left alone.
+        /// </summary>
         [Test]
         public void TestInstallDownloadLatest()
         {
+            var other = Path.Combine(Path.GetTempPath(), "installer", "setup.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(other));
+            File.WriteAllText(other, "other");
             using var server = ServeFile(Setup.Value, out var url);
+            var folders = Directory.GetDirectories(Path.GetTempPath());
             var (exitCode, output) = TestWineBootloaderCli.Run(Config(url: url), "--runtime-app-install", "fake", "--accept-eula", "--download-latest");
             Assert.That(exitCode, Is.EqualTo(0));
             Assert.That(output, Does.Contain("100 %").And.Contain("Download completed").And.Contain("Installation completed successfully"));
-            Assert.That(File.Exists(Path.Combine(Path.GetTempPath(), "installer", "setup.exe")), Is.False);
+            Assert.That(File.ReadAllText(other), Is.EqualTo("other"));
+            Assert.That(Directory.GetDirectories(Path.GetTempPath()).Except(new[] { WineUtil.GetRuntimeDir() }), Is.EquivalentTo(folders));
             Assert.That(ShortcutUtil.FindAppShortcut(Description, out _), Is.True);
+            Directory.Delete(Path.GetDirectoryName(other), true);
         }
 
         [Test]

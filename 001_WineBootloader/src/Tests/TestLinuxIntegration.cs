@@ -34,6 +34,10 @@ namespace WineBootloader.Tests
                 Process.Start("ln", $"-s \"{Root}\" \"{spaced}\"")!.WaitForExit();
             Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", Path.Combine(spaced, "stubs", "runtime", "pelrivia-runtime"));
             Install();
+            // A line of another of the app's types, whose name starts alike, stays; the new line
+            // goes into the added associations, not into the last section.
+            Directory.CreateDirectory(Path.Combine(Home, ".config"));
+            File.WriteAllText(Path.Combine(Home, ".config", "mimeapps.list"), "[Added Associations]\napplication/vnd.pelrivia.fake.fakeproj=com.pelrivia.fake.desktop;\n[Removed Associations]\n");
             var config = Config(Setup.Value);
             // The launcher's bootloader reads the settings file.
             config.Save(Path.Combine(SpecialFolders.GetAppDataPath(), "WineBootloader.ini"));
@@ -48,7 +52,7 @@ namespace WineBootloader.Tests
             }.Select(f => Path.Combine(Home, f)).ToArray();
             foreach (var file in files)
                 Assert.That(output, Does.Contain("Added " + file));
-            Assert.That(MimeAppsList, Does.Contain("application/vnd.pelrivia.fake.fake=com.pelrivia.fake.desktop;"));
+            Assert.That(MimeAppsList, Does.StartWith("[Added Associations]\napplication/vnd.pelrivia.fake.fake=com.pelrivia.fake.desktop;\napplication/vnd.pelrivia.fake.fakeproj="));
             using (var icon = new System.Drawing.Bitmap(files[3]))
                 Assert.That((icon.Width, icon.GetPixel(0, 0).A, icon.GetPixel(16, 16).G), Is.EqualTo((32, 0, 200)));
 
@@ -84,12 +88,15 @@ namespace WineBootloader.Tests
             var runtimeDir = WineUtil.GetRuntimeDir()!;
             Install();
             var config = Config(Setup.Value);
+            var settings = Path.Combine(SpecialFolders.GetAppDataPath(), "WineBootloader.ini");
+            config.Save(settings);
             TestWineBootloaderCli.Run(config, "--runtime-associations-update");
 
             var (exitCode, output) = TestWineBootloaderCli.Run(config, "--runtime-uninstall-all");
             Assert.That(exitCode, Is.EqualTo(0));
             Assert.That(output, Does.Contain("Removed " + Home + "/.local/bin/pelrivia-fake").And.Contain("Removed " + runtimeDir));
             Assert.That(Directory.Exists(runtimeDir), Is.False);
+            Assert.That(File.Exists(settings), Is.False);
             Assert.That(File.Exists(Path.Combine(Root, "stubs", "runtime", "pelrivia-runtime")), Is.True);
         }
 

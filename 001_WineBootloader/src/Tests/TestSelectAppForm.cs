@@ -107,6 +107,41 @@ namespace WineBootloader.Tests
         }
 
         /// <summary>
+        /// A failing update is reported, and the Update item is hidden; closing the unchanged
+        /// dialog asks nothing.
+        /// </summary>
+        [Test]
+        public void TestUpdateFailure()
+        {
+            var bundle = Environment.GetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR");
+            Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", "/nonexistent/Runtime.AppImage");
+            var config = new IniFile();
+            config.SetSetting("general", "updateUrl", "file:///nonexistent/Runtime.zsync");
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                using var form = new SelectAppForm(config);
+                var update = ((MenuStrip)Find(form, "menuStrip")).Items["updateToolStripMenuItem"];
+                OnForm<SelectAppForm>(_ =>
+                {
+                    update.Visible = true;
+                    update.PerformClick();
+                    // Closed a tick after the item is hidden, once the failure had its turn.
+                    OnForm<SelectAppForm>(_ => OnForm<SelectAppForm>(f => f.Close()), _ => !update.Visible);
+                });
+                form.ShowDialog();
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Environment.SetEnvironmentVariable("PELRIVIA_RUNTIMEBUNDLEDIR", bundle);
+            }
+            Assert.That(output.ToString(), Does.Contain("Update failed"));
+        }
+
+        /// <summary>
         /// At launch, the USB form shows only when no udev rule gives access to vendor 1500; the
         /// rule it shows is one the check accepts.
         /// </summary>

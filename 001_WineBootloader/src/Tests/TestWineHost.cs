@@ -3,6 +3,7 @@ namespace WineBootloader.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
+    using Microsoft.Win32;
     using NUnit.Framework;
     using WineBootloader.Utils;
 
@@ -54,6 +55,24 @@ namespace WineBootloader.Tests
             Assert.That(output, Is.EqualTo("out\nerr\n"));
 
             Assert.That(Run("mono", $"\"{exe}\"").exitCode, Is.EqualTo(255));
+        }
+
+        /// <summary>
+        /// A prefix set to an older Windows, without the version number values, still starts.
+        /// </summary>
+        [Test]
+        public void TestOlderWindowsVersion()
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion", true)!;
+            key.DeleteValue("CurrentMajorVersionNumber");
+            key.DeleteValue("CurrentMinorVersionNumber");
+            key.Flush();
+            var exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "WineBootloader.exe");
+            var (exitCode, output) = Run("mono", $"\"{exe}\" --runtime-help");
+            key.SetValue("CurrentMajorVersionNumber", 10);
+            key.SetValue("CurrentMinorVersionNumber", 0);
+            Assert.That(exitCode, Is.EqualTo(0));
+            Assert.That(output, Does.Contain("--runtime-app-list"));
         }
 
         /// <summary>

@@ -367,9 +367,10 @@ public partial class SelectAppForm : Form
                             ".\n\nPlease contact support@pelrivia.example if the problem persists.",
                 "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-        // Clears the cached small icons so the entry is looked up again after the uninstall, for
-        // example getting a blank icon once its shortcut is gone.
+        // Clears the cached icons of both sizes so the entry is looked up again after the
+        // uninstall, for example getting a blank icon once its shortcut is gone.
         imageListAppsSmall.Images.Clear();
+        imageListAppsLarge.Images.Clear();
         LoadUi();
     }
 
@@ -401,9 +402,10 @@ public partial class SelectAppForm : Form
 
         try
         {
-            // The Update menu item is hidden on the UI thread once the update task finishes.
+            // The Update menu item is hidden on the UI thread once the update task finishes; a
+            // failure of the update is then rethrown to the catch below.
             await WineUpdater.UpdateAsync(true, IniFileUtil.GetUpdateUrl(m_originalIniFile), cancel)
-                .ContinueWith(_ => updateToolStripMenuItem.Visible = false, TaskScheduler.FromCurrentSynchronizationContext());
+                .ContinueWith(t => { updateToolStripMenuItem.Visible = false; t.GetAwaiter().GetResult(); }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         catch (Exception ex)
         {

@@ -68,8 +68,9 @@ internal static class DirectoryUtil
             errorHandler?.Invoke(folder.FullName, ex);
         }
 
-        // DirectoryInfo caches Exists, so after a successful delete this can still report true.
-        return folder.Exists;
+        // DirectoryInfo caches Exists, so it is refreshed before the result is read.
+        folder.Refresh();
+        return !folder.Exists;
     }
 
     /// <summary>
@@ -120,9 +121,9 @@ internal static class DirectoryUtil
 
         Delete(directory, errorHandler, true);
 
-        // Follows the same cached-Exists rule as Delete, so the result may not reflect the
-        // deletion.
-        return directory.Exists;
+        // Refreshed like in Delete, so the result reflects the deletion.
+        directory.Refresh();
+        return !directory.Exists;
     }
 
     public static Task<bool> CopyDirectoryAsync(string source, string destination, bool continueOnError = false, Action<string, Exception>? errorHandler = null, bool preserveDate = true, CancellationToken cancel = default)

@@ -121,11 +121,11 @@ namespace WineBootloader.Utils
       NetworkCredential credential = null;
       if (!string.IsNullOrEmpty(uri.UserInfo))
       {
-        // User info of the form user:password becomes credentials; without a colon no credential
-        // is set.
+        // User info of the form user:password becomes credentials, unescaped from the URL's
+        // percent encoding; without a colon no credential is set.
         int length = uri.UserInfo.IndexOf(':');
         if (length >= 0)
-          credential = new NetworkCredential(uri.UserInfo.Substring(0, length), uri.UserInfo.Substring(length + 1));
+          credential = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo.Substring(0, length)), Uri.UnescapeDataString(uri.UserInfo.Substring(length + 1)));
       }
       HttpClientHandler httpClientHandler = new HttpClientHandler()
       {

@@ -80,8 +80,7 @@ namespace WineBootloader.Utils
                     continue;
                 }
 
-                // This key is not disposed here, unlike associationKey.
-                var commandKey = Registry.ClassesRoot.OpenSubKey($@"{associationValue}\shell\open\command");
+                using var commandKey = Registry.ClassesRoot.OpenSubKey($@"{associationValue}\shell\open\command");
                 if(commandKey is null)
                 {
                     continue;

@@ -149,8 +149,9 @@ namespace WineBootloader.Utils
                 // In all other cases assume that Wine is turned off (no UNIX exists).
                 return windowsPath;
             }
-            // Resulting path does not need to exist in the file system!
-            return Path.Combine(GetWinePrefixPathNative() ?? "", "dosdevices", windowsPath).Replace(@"\", "/");
+            // Resulting path does not need to exist in the file system! The full Windows path is
+            // appended, since combining it would drop the folders before it.
+            return (Path.Combine(GetWinePrefixPathNative() ?? "", "dosdevices") + @"\" + windowsPath).Replace(@"\", "/");
         }
 
         /// <summary>
@@ -184,10 +185,11 @@ namespace WineBootloader.Utils
             catch (EntryPointNotFoundException ex)
             {
                 Log.Logger.Debug($"{ex.TypeName}: wine_get_dos_file_name not found, using fallback codepath for {nativePath}.");
-                // Replace path directly with z: drive (Wine's encoding of root).
+                // Replace path directly with z: drive (Wine's encoding of root). The drive is put in
+                // front rather than combined, since an absolute path would drop it.
                 try
                 {
-                    return Path.GetFullPath(Path.Combine(WineNativeOsDrive, nativePath)).Replace("/", @"\");
+                    return Path.GetFullPath(WineNativeOsDrive + nativePath).Replace("/", @"\");
                 } catch { }
             }
             catch { }
@@ -240,6 +242,9 @@ namespace WineBootloader.Utils
             // exit file appears only when the command ends, and that signals completion.
             var outputFilePath = GetRandomTempFile();
             var exitFilePath = GetRandomTempFile();
+            // This side opens them by their Windows paths.
+            var outputFile = FromNativePath(outputFilePath);
+            var exitFile = FromNativePath(exitFilePath);
 
             try
             {
@@ -248,13 +253,13 @@ namespace WineBootloader.Utils
 
                 // The output file is created up front so it can be opened for reading before
                 // winexec writes to it.
-                File.Create(outputFilePath).Dispose();
+                File.Create(outputFile).Dispose();
 
-                Process.Start(winexec, outputFilePath + " " + exitFilePath + " " + command);
+                using var runner = Process.Start(winexec, outputFilePath + " " + exitFilePath + " " + command);
                 Log.Logger.Debug($"Exec: {winexec} \"{outputFilePath} {exitFilePath} {command}\"");
 
                 // FileShare.ReadWrite allows reading while winexec is still appending.
-                using var outputStream = new FileStream(outputFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                using var outputStream = new FileStream(outputFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 using var outputReader = new StreamReader(outputStream);
 
                 // Real-time output on console if User needs it.
@@ -266,7 +271,7 @@ namespace WineBootloader.Utils
                         if (string.IsNullOrEmpty(newOutput))
                         {
                             // ReadToEndAsync returned empty, check for eof in batch file
-                            var ended = File.Exists(exitFilePath);
+                            var ended = File.Exists(exitFile);
                             // Existence of the exit file is checked before the delay, and the
                             // output is read once more after it. This catches output flushed just
                             // before exit and keeps it from being dropped.
@@ -282,20 +287,20 @@ namespace WineBootloader.Utils
                 {   // Since this is not for user, wait until the batch file ends
                     // With no user output, this loop only polls for exit. It has no timeout and
                     // ends only through cancellation.
-                    while (!File.Exists(exitFilePath))
+                    while (!File.Exists(exitFile))
                     {
                         await Task.Delay(50, cancel).ConfigureAwait(false);
                     }
                 }
 
-                var output = File.ReadAllText(outputFilePath).Trim('\n', '\r', ' ');
+                var output = File.ReadAllText(outputFile).Trim('\n', '\r', ' ');
                 if (!string.IsNullOrEmpty(output))
                 {
                     Log.Logger.Debug($"Output: {output}");
                 }
-                Log.Logger.Debug($"Exit Code: {File.ReadAllText(exitFilePath).Trim('\n', '\r', ' ')}");
+                Log.Logger.Debug($"Exit Code: {File.ReadAllText(exitFile).Trim('\n', '\r', ' ')}");
                 // TryParse instead of Parse, in case a wine crash occurred and output is not intended.
-                if (int.TryParse(File.ReadAllText(exitFilePath), out int exitCode))
+                if (int.TryParse(File.ReadAllText(exitFile), out int exitCode))
                 {
                     return new CommandResult(exitCode, output);
                 }
@@ -304,8 +309,8 @@ namespace WineBootloader.Utils
             }
             finally
             {
-                FileUtil.Delete(outputFilePath);
-                FileUtil.Delete(exitFilePath);
+                FileUtil.Delete(outputFile);
+                FileUtil.Delete(exitFile);
             }
         }
 

@@ -47,9 +47,9 @@ namespace WineBootloader.Utils
             var zipFolders = new HashSet<string>();
             foreach (var localFilePath in localFilesPaths)
             {
-                // The path is relative to localFolderPath. Replace removes every occurrence, not
-                // just a leading prefix.
-                var archiveFilePath = Path.Combine(archiveFolderName, localFilePath.Replace(localFolderPath, "").TrimStart(PathUtil.AllSeparatorChars));
+                // The path is made full like localFolderPath, then relative to it. Replace removes
+                // every occurrence, not just a leading prefix.
+                var archiveFilePath = Path.Combine(archiveFolderName, Path.GetFullPath(localFilePath).Replace(localFolderPath, "").TrimStart(PathUtil.AllSeparatorChars));
                 var destinationSubfolder = Path.GetDirectoryName(archiveFilePath);
                 // Each folder gets a directory entry only once, marked with a trailing backslash.
                 // Its time is taken from the local folder of the first file found in it.
@@ -146,17 +146,17 @@ namespace WineBootloader.Utils
             foreach (var entry in archive.Entries)
             {
                 var fullName = NormalizePath(entry.FullName);
-                // This is a case-sensitive prefix test, unlike the OrdinalIgnoreCase comparison
-                // below. A prefix of "a" also matches "ab\...".
-                if (!fullName.StartsWith(zipFolderName)) continue;
+                // This is a case-sensitive test, unlike the OrdinalIgnoreCase comparison below.
+                if (!IsInZipFolder(fullName, zipFolderName)) continue;
 
                 var dirName = NormalizePath(Path.GetDirectoryName(fullName));
                 if (string.IsNullOrEmpty(dirName) || dirName.Equals(zipFolderName, StringComparison.OrdinalIgnoreCase)) continue;
-                if (folders.Contains(dirName)) continue;
 
-                // In non-recursive mode, directories deeper than one level below zipFolderName are
-                // skipped.
-                if (!recursive && dirName.Length > zipFolderName.Length && dirName.IndexOf(Path.DirectorySeparatorChar, zipFolderName.Length + 1) > 0) continue;
+                // In non-recursive mode, directories deeper than one level below zipFolderName
+                // stand for their folder one level below it.
+                var subfolderEnd = dirName.Length > zipFolderName.Length ? dirName.IndexOf(Path.DirectorySeparatorChar, zipFolderName.Length + 1) : -1;
+                if (!recursive && subfolderEnd > 0) dirName = dirName.Substring(0, subfolderEnd);
+                if (folders.Contains(dirName)) continue;
 
                 folders.Add(dirName);
                 yield return dirName;
@@ -172,8 +172,8 @@ namespace WineBootloader.Utils
                 var fullPath = NormalizePath(entry.FullName);
                 // Entries ending in a separator are directory markers, not files.
                 if (fullPath.EndsWith(Path.DirectorySeparatorChar)) continue;
-                if (!fullPath.StartsWith(zipFolderName)) continue;
-                
+                if (!IsInZipFolder(fullPath, zipFolderName)) continue;
+
                 fullPath = fullPath.Substring(zipFolderName.Length).TrimStart(PathUtil.AllSeparatorChars);
                 if (!recursive && fullPath.IndexOf(Path.DirectorySeparatorChar) >= 0) continue;
 
@@ -186,6 +186,10 @@ namespace WineBootloader.Utils
         }
 
         private static string NormalizePath(string p) => p.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+
+        // "a" holds "a\b" but not "ab\c"; an empty name is the archive's root and holds every entry.
+        private static bool IsInZipFolder(string fullName, string zipFolderName) =>
+            zipFolderName.Length == 0 || (fullName + Path.DirectorySeparatorChar).StartsWith(zipFolderName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
 
         private static bool IsWithinFolder(string fullPath, string fullFolderPath)
         {

@@ -39,10 +39,16 @@ namespace WineBootloader.Utils.Ini
 
         private IniFile([NotNull] IniFile cloneFrom)
         {
-            // The new dictionary holds the same IniSection objects as the source, so changing a
-            // setting in the clone also changes it in the original. Only adding or removing whole
-            // sections is kept apart.
-            m_sections = new Dictionary<string, IniSection>(cloneFrom.m_sections, StringComparer);
+            // Each section and setting is copied, so changing the clone leaves the original as it
+            // is.
+            m_sections = new Dictionary<string, IniSection>(StringComparer);
+            foreach (var section in cloneFrom.m_sections)
+            {
+                var sectionCopy = new IniSection(section.Value.Name, StringComparer);
+                foreach (var setting in section.Value)
+                    sectionCopy.Add(setting.Key, new IniSetting(setting.Value.Name, setting.Value.Value));
+                m_sections.Add(section.Key, sectionCopy);
+            }
         }
 
         [NotNull, Pure]
@@ -382,10 +388,10 @@ namespace WineBootloader.Utils.Ini
             if (ReferenceEquals(this, other))
                 return true;
 
-            // The section dictionaries are compared by insertion order and by IniSection
-            // reference, so two files with identical text loaded separately are not equal. Only
-            // clones or copies that share the same sections compare equal.
-            return m_sections.SequenceEqual(other.m_sections);
+            // The sections are compared in insertion order by their names and settings, so a clone
+            // equals its original until either is changed.
+            return m_sections.Keys.SequenceEqual(other.m_sections.Keys, StringComparer) &&
+                   m_sections.Values.Zip(other.m_sections.Values, (a, b) => a.Values.Select(s => s.ToString()).SequenceEqual(b.Values.Select(s => s.ToString()))).All(same => same);
         }
 
         public override bool Equals(object obj)
@@ -402,9 +408,8 @@ namespace WineBootloader.Utils.Ini
 
         public override int GetHashCode()
         {
-            // This uses the dictionary's reference hash, so it is tied to this instance and not to
-            // the file's content.
-            return m_sections.GetHashCode();
+            // Built from the section names, so files that Equals reports as equal hash alike.
+            return m_sections.Keys.Aggregate(0, (hash, name) => hash * 31 + StringComparer.GetHashCode(name));
         }
     }
 
