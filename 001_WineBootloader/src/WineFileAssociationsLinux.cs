@@ -262,7 +262,8 @@ internal static class WineFileAssociationsLinux
         var mimeAppsFilePath = Path.Combine(configDirectory, MimeAppsFileName);
         // A missing file starts with the "[Added Associations]" header so the appended line sits
         // inside a section.
-        var lines = File.Exists(mimeAppsFilePath) ? File.ReadAllLines(mimeAppsFilePath) : ["[Added Associations]"];
+        const string addedHeader = "[Added Associations]";
+        var lines = File.Exists(mimeAppsFilePath) ? File.ReadAllLines(mimeAppsFilePath) : [addedHeader];
         // The line of this MIME type is dropped (not those of longer types that start alike,
         // such as ".docx" for ".doc"), then one fresh line goes right below the
         // "[Added Associations]" header, which is appended when missing, so repeated updates
@@ -270,9 +271,9 @@ internal static class WineFileAssociationsLinux
         var sLines = lines
             .Where(l => !l.StartsWith(mimeType + "="))
             .ToList();
-        if (!sLines.Contains("[Added Associations]"))
-            sLines.Add("[Added Associations]");
-        sLines.Insert(sLines.IndexOf("[Added Associations]") + 1, mimeBlock);
+        if (!sLines.Contains(addedHeader))
+            sLines.Add(addedHeader);
+        sLines.Insert(sLines.IndexOf(addedHeader) + 1, mimeBlock);
         // Each line gets a trailing "\n", including the last, so the file always ends with a
         // newline.
         File.WriteAllText(mimeAppsFilePath, string.Concat(sLines.Select(s => s + "\n")));

@@ -35,7 +35,8 @@ internal static class WineUsbSetupLinux
     /// </summary>
     public static void Execute()
     {
-        if (!Directory.Exists(WineUtil.FromNativePath(LinuxUdevRulesPath)))
+        var rulesPath = WineUtil.FromNativePath(LinuxUdevRulesPath);
+        if (!Directory.Exists(rulesPath))
         {
             return;
         }
@@ -43,7 +44,7 @@ internal static class WineUsbSetupLinux
         // A single line must hold all three matches: usb subsystem, add action and vendor 1500.
         // Rules split over several lines are not recognised.
         var isOk = Directory
-                   .EnumerateFiles(WineUtil.FromNativePath(LinuxUdevRulesPath), "*.rules")
+                   .EnumerateFiles(rulesPath, "*.rules")
                    .Select(File.ReadAllLines)
                    .SelectMany(rules => rules)
                    .Where(rule => rule.Contains("SUBSYSTEM==\"usb\""))
