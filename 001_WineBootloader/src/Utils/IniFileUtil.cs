@@ -30,7 +30,7 @@ namespace WineBootloader.Utils
       {
         // The file name follows the executable name with an ini extension, so renaming the
         // executable changes which settings file is used.
-        return Path.GetFileName(Path.ChangeExtension(Environment.GetCommandLineArgs()[0], "ini"));
+        return Path.GetFileName(Path.ChangeExtension(Environment.GetCommandLineArgs()[0], Ext));
       }
     }
 
@@ -38,7 +38,7 @@ namespace WineBootloader.Utils
     {
       get
       {
-        return Path.Combine(SpecialFolders.GetAppDataPath(), IniFileUtil.IniFileName);
+        return Path.Combine(SpecialFolders.GetAppDataPath(), IniFileName);
       }
     }
 
@@ -46,44 +46,40 @@ namespace WineBootloader.Utils
     {
       get
       {
-        return Path.Combine(SpecialFolders.GetUserCompanyDataPath(false), IniFileUtil.IniFileName);
+        return Path.Combine(SpecialFolders.GetUserCompanyDataPath(false), IniFileName);
       }
     }
 
-    public static WineBootloader.Utils.Ini.IniFile Read()
+    public static IniFile Read()
     {
-      string iniFilePath = IniFileUtil.IniFilePath;
-      string legacyIniFilePath = IniFileUtil.LegacyIniFilePath;
+      string iniFilePath = IniFilePath;
+      string legacyIniFilePath = LegacyIniFilePath;
       // A file in the legacy location is moved to the new one only when no new file exists yet.
-      if (!System.IO.File.Exists(iniFilePath) && System.IO.File.Exists(legacyIniFilePath))
-        System.IO.File.Move(legacyIniFilePath, iniFilePath);
-      if (!System.IO.File.Exists(iniFilePath))
-        iniFilePath = Path.Combine(SpecialFolders.Exe, IniFileUtil.IniFileName);
-      return WineBootloader.Utils.Ini.IniFile.CreateFrom(iniFilePath);
+      if (!File.Exists(iniFilePath) && File.Exists(legacyIniFilePath))
+        File.Move(legacyIniFilePath, iniFilePath);
+      if (!File.Exists(iniFilePath))
+        iniFilePath = Path.Combine(SpecialFolders.Exe, IniFileName);
+      return IniFile.CreateFrom(iniFilePath);
     }
 
-    public static void Write(this WineBootloader.Utils.Ini.IniFile options)
+    public static void Write(this IniFile options)
     {
-      options.Save(IniFileUtil.IniFilePath);
+      options.Save(IniFilePath);
     }
 
-    public static string GetUpdateUrl(this WineBootloader.Utils.Ini.IniFile options)
+    public static string GetUpdateUrl(this IniFile options)
     {
-      return options.TryGetSetting("general", "updateUrl", out string target) ? target : null;
+      return options.TryGetSetting(IniFile.DefaultSection, GlobalUpdateUrlSettingName, out string updateUrl) ? updateUrl : null;
     }
 
     public static bool GetDialogSettings(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       out Size size,
       out Point location)
     {
-      int width;
-      int height;
-      int x;
-      int y;
       // All four values must be present; if any is missing, empty size and location are returned
       // with false.
-      if (!options.TryGetSetting("general", "dialogWidth", out width) || !options.TryGetSetting("general", "dialogHeight", out height) || !options.TryGetSetting("general", "dialogPosX", out x) || !options.TryGetSetting("general", "dialogPoxY", out y))
+      if (!options.TryGetSetting(IniFile.DefaultSection, GlobalDialogWidthSettingName, out int width) || !options.TryGetSetting(IniFile.DefaultSection, GlobalDialogHeightSettingName, out int height) || !options.TryGetSetting(IniFile.DefaultSection, GlobalDialogPosXSettingName, out int x) || !options.TryGetSetting(IniFile.DefaultSection, GlobalDialogPosYSettingName, out int y))
       {
         size = new Size();
         location = new Point();
@@ -95,18 +91,18 @@ namespace WineBootloader.Utils
     }
 
     public static void SetDialogSettings(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       Size size,
       Point location)
     {
-      options.SetSetting("general", "dialogWidth", size.Width);
-      options.SetSetting("general", "dialogHeight", size.Height);
-      options.SetSetting("general", "dialogPosX", location.X);
-      options.SetSetting("general", "dialogPoxY", location.Y);
+      options.SetSetting(IniFile.DefaultSection, GlobalDialogWidthSettingName, size.Width);
+      options.SetSetting(IniFile.DefaultSection, GlobalDialogHeightSettingName, size.Height);
+      options.SetSetting(IniFile.DefaultSection, GlobalDialogPosXSettingName, location.X);
+      options.SetSetting(IniFile.DefaultSection, GlobalDialogPosYSettingName, location.Y);
     }
 
     private static void GetAppOption(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       string optionName,
       out string optionValue,
@@ -121,7 +117,7 @@ namespace WineBootloader.Utils
       }
       else
       {
-        if (options.TryGetSetting("app." + appId, optionName, out optionValue) || !required)
+        if (options.TryGetSetting(AppSectionPrefix + appId, optionName, out optionValue) || !required)
           return;
         // Only the first missing required option per validation is reported, since configValid is
         // already false afterwards.
@@ -132,77 +128,73 @@ namespace WineBootloader.Utils
     }
 
     public static void GetAppDescription(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       out string optionValue,
       ref bool configValid)
     {
-      options.GetAppOption(appId, "description", out optionValue, true, ref configValid);
+      options.GetAppOption(appId, AppDescriptionSettingName, out optionValue, true, ref configValid);
     }
 
     public static void GetAppInstaller(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       out string optionValue,
       ref bool configValid)
     {
-      options.GetAppOption(appId, "installer", out optionValue, false, ref configValid);
+      options.GetAppOption(appId, AppInstallerSettingName, out optionValue, false, ref configValid);
     }
 
     public static void GetAppUrl(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       out string optionValue,
       ref bool configValid)
     {
-      options.GetAppOption(appId, "url", out optionValue, false, ref configValid);
+      options.GetAppOption(appId, AppUrlSettingName, out optionValue, false, ref configValid);
     }
 
     public static IEnumerable<(string wellKnownAppId, string description, string url, string installer)> EnumerateApps(
-      this WineBootloader.Utils.Ini.IniFile options)
+      this IniFile options)
     {
       // Sections named "app.<id>" define apps; apps whose required description is missing are
       // skipped.
-      foreach (string appId in options.GetSectionNames().Where<string>(s => s.StartsWith("app.")).Select<string, string>(s => s.Substring("app.".Length)))
+      foreach (string appId in options.GetSectionNames().Where(s => s.StartsWith(AppSectionPrefix)).Select(s => s.Substring(AppSectionPrefix.Length)))
       {
-        (string, string, string, string) appInfo;
-        if (options.GetApp(appId, out appInfo))
+        if (options.GetApp(appId, out var appInfo))
           yield return appInfo;
       }
     }
 
     public static bool GetApp(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       out (string wellKnownAppId, string description, string url, string installer) appInfo)
     {
       // Description is required; installer and url are optional and may come back null.
       bool configValid = true;
-      string description;
-      options.GetAppDescription(appId, out description, ref configValid);
-      string installer;
-      options.GetAppInstaller(appId, out installer, ref configValid);
-      string url;
-      options.GetAppUrl(appId, out url, ref configValid);
+      options.GetAppDescription(appId, out string description, ref configValid);
+      options.GetAppInstaller(appId, out string installer, ref configValid);
+      options.GetAppUrl(appId, out string url, ref configValid);
       appInfo = (appId, description, url, installer);
       return configValid;
     }
 
     public static void AddApp(
-      this WineBootloader.Utils.Ini.IniFile options,
+      this IniFile options,
       string appId,
       string description,
       string url,
       string installer)
     {
-      options.SetSetting("app." + appId, "description", description);
-      options.SetSetting("app." + appId, "installer", installer);
-      options.SetSetting("app." + appId, "url", url);
+      options.SetSetting(AppSectionPrefix + appId, AppDescriptionSettingName, description);
+      options.SetSetting(AppSectionPrefix + appId, AppInstallerSettingName, installer);
+      options.SetSetting(AppSectionPrefix + appId, AppUrlSettingName, url);
     }
 
-    public static void RemoveApp(this WineBootloader.Utils.Ini.IniFile options, string appId)
+    public static void RemoveApp(this IniFile options, string appId)
     {
-      options.RemoveSection("app." + appId);
+      options.RemoveSection(AppSectionPrefix + appId);
     }
   }
 }
