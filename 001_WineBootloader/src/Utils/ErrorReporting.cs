@@ -17,7 +17,7 @@ namespace WineBootloader.Utils
     {
       get
       {
-        return ErrorReporting.s_ui;
+        return s_ui;
       }
       set
       {
@@ -25,7 +25,7 @@ namespace WineBootloader.Utils
         // the UI context is set up.
         if (value && WineUtil.NativeExecCalled)
           throw new Exception("Shall not call NativeExec before UI context");
-        ErrorReporting.s_ui = value;
+        s_ui = value;
       }
     }
 
@@ -37,7 +37,7 @@ namespace WineBootloader.Utils
       MessageBoxButtons buttons = MessageBoxButtons.OK,
       MessageBoxIcon icon = MessageBoxIcon.Exclamation)
     {
-      return ErrorReporting.ReportProblem((Exception) null, message, additionalHint, showErrorDetails, caption, buttons, icon);
+      return ReportProblem(null, message, additionalHint, showErrorDetails, caption, buttons, icon);
     }
 
     public static DialogResult ReportProblem(
@@ -58,10 +58,10 @@ namespace WineBootloader.Utils
       // to the aggregate itself when there is none.
       if (e is AggregateException aggregateException)
       {
-        AggregateException innerException = aggregateException.Flatten();
-        e = innerException.InnerException ?? e;
+        AggregateException flattened = aggregateException.Flatten();
+        e = flattened.InnerException ?? e;
       }
-      return ErrorReporting.ReportProblem(e, message, GetHint(e), showErrorDetails, caption, buttons, icon);
+      return ReportProblem(e, message, GetHint(e), showErrorDetails, caption, buttons, icon);
     }
 
     /// <summary>
@@ -84,17 +84,17 @@ namespace WineBootloader.Utils
         builder.AppendContactSupport();
       if (!string.IsNullOrEmpty(additionalHint))
         builder.AppendAdditionalHint(additionalHint);
-      if (ErrorReporting.Ui)
+      if (Ui)
         return MessageBox.Show(builder.ToString(), title, buttons, icon);
       // Without a UI there is no user choice, so OK is always returned whatever buttons were
       // requested.
-      Console.WriteLine(string.Format("{0}: {1}", (object) title, (object) builder));
+      Console.WriteLine(string.Format("{0}: {1}", title, builder));
       return DialogResult.OK;
     }
 
     public static DialogResult ReportStartupProblem(string message)
     {
-      return ErrorReporting.ReportProblem((Exception) null, "This application failed to start successfully.", message, title: "Startup error");
+      return ReportProblem(null, "This application failed to start successfully.", message, title: "Startup error");
     }
 
     /// <summary>
@@ -106,35 +106,35 @@ namespace WineBootloader.Utils
       switch (e)
       {
         case TargetInvocationException exception:
-          return ErrorReporting.ReportTargetInvocationProblem(exception);
+          return ReportTargetInvocationProblem(exception);
         case MethodAccessException _:
         case System.Security.SecurityException _:
         case System.Security.Policy.PolicyException _:
-          return ErrorReporting.ReportSecurityProblem(e);
+          return ReportSecurityProblem(e);
         default:
-          return ErrorReporting.ReportUnknownProblem(e);
+          return ReportUnknownProblem(e);
       }
     }
 
     public static DialogResult ReportDeveloperProblem(string message)
     {
-      return ErrorReporting.ReportProblem((Exception) null, "This application is not packaged properly.", message, title: "Fatal error", icon: MessageBoxIcon.Hand);
+      return ReportProblem(null, "This application is not packaged properly.", message, title: "Fatal error", icon: MessageBoxIcon.Hand);
     }
 
     public static DialogResult ReportSecurityProblem(Exception e)
     {
-      return ErrorReporting.ReportProblem(e, "This application is not allowed to run from this location.", "Copying the binaries to another location might help to resolve the issue.", title: "Security error");
+      return ReportProblem(e, "This application is not allowed to run from this location.", "Copying the binaries to another location might help to resolve the issue.", title: "Security error");
     }
 
     public static DialogResult ReportTargetInvocationProblem(
       TargetInvocationException e)
     {
-      return ErrorReporting.ReportProblem((Exception) e, "This application failed to startup successfully.", e.InnerException?.Message, title: "Startup error");
+      return ReportProblem(e, "This application failed to startup successfully.", e.InnerException?.Message, title: "Startup error");
     }
 
     public static DialogResult ReportUnknownProblem(Exception e)
     {
-      return ErrorReporting.ReportProblem(e, "This application failed to startup successfully.", e.Message, title: "Unknown startup error");
+      return ReportProblem(e, "This application failed to startup successfully.", e.Message, title: "Unknown startup error");
     }
 
     private static void AppendContactSupport(this StringBuilder builder)

@@ -11,7 +11,7 @@ namespace WineBootloader.Utils
     /// </summary>
     public static bool Delete(string file, Action<string, Exception> errorHandler = null)
     {
-      return FileUtil.Delete(new FileInfo(file), errorHandler);
+      return Delete(new FileInfo(file), errorHandler);
     }
 
     public static bool Delete(this FileInfo file, Action<string, Exception> errorHandler = null)
@@ -25,9 +25,7 @@ namespace WineBootloader.Utils
       }
       catch (Exception ex)
       {
-        Action<string, Exception> action = errorHandler;
-        if (action != null)
-          action(file.FullName, ex);
+        errorHandler?.Invoke(file.FullName, ex);
         return false;
       }
     }
@@ -44,7 +42,7 @@ namespace WineBootloader.Utils
     {
       try
       {
-        using (System.IO.File.Open(filename, mode, access, share))
+        using (File.Open(filename, mode, access, share))
           return true;
       }
       catch
@@ -55,13 +53,13 @@ namespace WineBootloader.Utils
 
     public static bool IsReadable(string filename)
     {
-      return FileUtil.IsOperationAllowed(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
+      return IsOperationAllowed(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
     }
 
     public static bool IsWritable(string filename)
     {
       // FileShare.None makes this fail while any other handle is open on the file.
-      return FileUtil.IsOperationAllowed(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+      return IsOperationAllowed(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
     }
   }
 }

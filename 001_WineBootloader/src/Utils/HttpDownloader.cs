@@ -18,10 +18,10 @@ namespace WineBootloader.Utils
     public static async Task<FileInfo> DownloadAsync(
       string downloadUrl,
       string destinationDirectory,
-      HttpDownloader.ProgressChangedHandler progressHandler = null,
-      CancellationToken cancel = default (CancellationToken))
+      ProgressChangedHandler progressHandler = null,
+      CancellationToken cancel = default)
     {
-      HttpClientHandler httpClientHandler = HttpDownloader.GetHttpClientHandler(downloadUrl);
+      HttpClientHandler httpClientHandler = GetHttpClientHandler(downloadUrl);
       using (HttpClient httpClient = new HttpClient(httpClientHandler))
       {
         // ResponseHeadersRead returns once headers arrive, so the body is streamed instead of
@@ -31,8 +31,8 @@ namespace WineBootloader.Utils
           response.EnsureSuccessStatusCode();
           // The name has already been reduced to a bare file name, so it cannot point outside
           // destinationDirectory.
-          string destinationFilePath = Path.Combine(destinationDirectory, HttpDownloader.GetRemoteFileName(response, downloadUrl));
-          await HttpDownloader.DownloadAsync(response, destinationFilePath, progressHandler, cancel).ConfigureAwait(false);
+          string destinationFilePath = Path.Combine(destinationDirectory, GetRemoteFileName(response, downloadUrl));
+          await DownloadAsync(response, destinationFilePath, progressHandler, cancel).ConfigureAwait(false);
           return new FileInfo(destinationFilePath);
         }
       }
@@ -41,20 +41,20 @@ namespace WineBootloader.Utils
     private static async Task DownloadAsync(
       HttpResponseMessage response,
       string destinationFilePath,
-      HttpDownloader.ProgressChangedHandler progressHandler = null,
-      CancellationToken cancel = default (CancellationToken))
+      ProgressChangedHandler progressHandler = null,
+      CancellationToken cancel = default)
     {
       response.EnsureSuccessStatusCode();
       using (Stream remoteStream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
-        await HttpDownloader.DownloadAsync(response.Content.Headers.ContentLength, remoteStream, destinationFilePath, progressHandler, cancel).ConfigureAwait(false);
+        await DownloadAsync(response.Content.Headers.ContentLength, remoteStream, destinationFilePath, progressHandler, cancel).ConfigureAwait(false);
     }
 
     private static async Task DownloadAsync(
       long? totalLength,
       Stream remoteStream,
       string localFilePath,
-      HttpDownloader.ProgressChangedHandler progressHandler = null,
-      CancellationToken cancel = default (CancellationToken))
+      ProgressChangedHandler progressHandler = null,
+      CancellationToken cancel = default)
     {
       // 81920 is used for both the file buffer and the read buffer; the last argument enables
       // asynchronous file I/O.
@@ -75,7 +75,7 @@ namespace WineBootloader.Utils
             // TickCount wraps around.
             if (tickCount - lastUpdate >= 100)
             {
-              HttpDownloader.FireProgressChanged(progressHandler, totalBytesRead, totalLength);
+              FireProgressChanged(progressHandler, totalBytesRead, totalLength);
               lastUpdate = tickCount;
             }
           }
@@ -83,12 +83,12 @@ namespace WineBootloader.Utils
             break;
         }
         // A final report always fires after the loop so the handler sees the complete byte count.
-        HttpDownloader.FireProgressChanged(progressHandler, totalBytesRead, totalLength);
+        FireProgressChanged(progressHandler, totalBytesRead, totalLength);
       }
     }
 
     private static void FireProgressChanged(
-      HttpDownloader.ProgressChangedHandler progressHandler,
+      ProgressChangedHandler progressHandler,
       long totalBytesRead,
       long? totalLength)
     {
@@ -107,7 +107,7 @@ namespace WineBootloader.Utils
       // Content-Disposition names may be quoted, so surrounding quotes are trimmed.
       string remoteFileName = response.Content.Headers.ContentDisposition?.FileName?.Trim('"');
       if (string.IsNullOrEmpty(remoteFileName))
-        remoteFileName = Uri.UnescapeDataString((response.RequestMessage?.RequestUri ?? new Uri(downloadUrl)).Segments.Last<string>());
+        remoteFileName = Uri.UnescapeDataString((response.RequestMessage?.RequestUri ?? new Uri(downloadUrl)).Segments.Last());
       // GetFileName drops any directory part, so a name like "a/b.exe" becomes "b.exe".
       remoteFileName = Path.GetFileName(remoteFileName);
       if (string.IsNullOrEmpty(remoteFileName))
@@ -123,9 +123,9 @@ namespace WineBootloader.Utils
       {
         // User info of the form user:password becomes credentials, unescaped from the URL's
         // percent encoding; without a colon no credential is set.
-        int length = uri.UserInfo.IndexOf(':');
-        if (length >= 0)
-          credential = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo.Substring(0, length)), Uri.UnescapeDataString(uri.UserInfo.Substring(length + 1)));
+        int colonIndex = uri.UserInfo.IndexOf(':');
+        if (colonIndex >= 0)
+          credential = new NetworkCredential(Uri.UnescapeDataString(uri.UserInfo.Substring(0, colonIndex)), Uri.UnescapeDataString(uri.UserInfo.Substring(colonIndex + 1)));
       }
       HttpClientHandler httpClientHandler = new HttpClientHandler()
       {
@@ -134,7 +134,7 @@ namespace WineBootloader.Utils
       if (httpClientHandler.SupportsProxy)
       {
         // The first non-empty variable in the order https_proxy, http_proxy, all_proxy wins.
-        string proxyUri = ((IEnumerable<string>) new string[3]{ Environment.GetEnvironmentVariable("https_proxy"), Environment.GetEnvironmentVariable("http_proxy"), Environment.GetEnvironmentVariable("all_proxy") }).FirstOrDefault<string>(s => !string.IsNullOrEmpty(s));
+        string proxyUri = new[] { Environment.GetEnvironmentVariable("https_proxy"), Environment.GetEnvironmentVariable("http_proxy"), Environment.GetEnvironmentVariable("all_proxy") }.FirstOrDefault(s => !string.IsNullOrEmpty(s));
         if (!string.IsNullOrEmpty(proxyUri))
         {
           httpClientHandler.UseProxy = true;
