@@ -217,13 +217,13 @@ public static class WineBootloaderApp
         if (key == null)
           return;
 
-        var programFiles32 = Path.Combine(dataDir, "Program Files");
-        var programFiles64 = Path.Combine(dataDir, "Program Files (x86)");
+        var programFilesDir = Path.Combine(dataDir, "Program Files");
+        var programFilesX86Dir = Path.Combine(dataDir, "Program Files (x86)");
 
-        key.SetValue("ProgramFilesDir", programFiles32);
-        key.SetValue("ProgramFilesDir (x86)", programFiles64);
-        Log.Logger.Debug($"Set ProgramFilesDir to '{programFiles32}'");
-        Log.Logger.Debug($"Set ProgramFilesDir (x86) to '{programFiles64}'");
+        key.SetValue("ProgramFilesDir", programFilesDir);
+        key.SetValue("ProgramFilesDir (x86)", programFilesX86Dir);
+        Log.Logger.Debug($"Set ProgramFilesDir to '{programFilesDir}'");
+        Log.Logger.Debug($"Set ProgramFilesDir (x86) to '{programFilesX86Dir}'");
       }
     }
     catch (Exception e)
@@ -254,14 +254,14 @@ public static class WineBootloaderApp
       {
         const int winMaxBuildNumber = 16299;
 
-        var curBuildNum = int.TryParse(kernelKey.GetValue("CurrentBuild") as string, out var _curBuildNum) ? _curBuildNum : int.MaxValue;
-        var curBuildNumNum = int.TryParse(kernelKey.GetValue("CurrentBuildNumber") as string, out var _curBuildNumNum) ? _curBuildNumNum : int.MaxValue;
+        var curBuild = int.TryParse(kernelKey.GetValue("CurrentBuild") as string, out var parsedBuild) ? parsedBuild : int.MaxValue;
+        var curBuildNumber = int.TryParse(kernelKey.GetValue("CurrentBuildNumber") as string, out var parsedBuildNumber) ? parsedBuildNumber : int.MaxValue;
 
         var curMajorVersionNumber = (int?)kernelKey.GetValue("CurrentMajorVersionNumber");
         var curMinorVersionNumber = (int?)kernelKey.GetValue("CurrentMinorVersionNumber");
         var curVersion = (string)kernelKey.GetValue("CurrentVersion");
 
-        if (curMajorVersionNumber != 10 || curMinorVersionNumber != 0 || curVersion != "10.0" || curBuildNum > winMaxBuildNumber || curBuildNumNum > winMaxBuildNumber)
+        if (curMajorVersionNumber != 10 || curMinorVersionNumber != 0 || curVersion != "10.0" || curBuild > winMaxBuildNumber || curBuildNumber > winMaxBuildNumber)
           return true;
 
         return false;

@@ -19,7 +19,7 @@ namespace WineBootloader;
 
 internal class WineBootloaderCli
 {
-    private IniFile jl;
+    private IniFile m_config;
 
     public const string BootloaderArgsPrefix = "--runtime-";
 
@@ -27,7 +27,7 @@ internal class WineBootloaderCli
 
     public WineBootloaderCli(IniFile config)
     {
-        jl = config;
+        m_config = config;
 
         m_appIdArg = new Argument<string>("app-id")
         {
@@ -274,7 +274,7 @@ internal class WineBootloaderCli
     /// </summary>
     private void ListAvailableApps()
     {
-        foreach (var app in IniFileUtil.EnumerateApps(jl))
+        foreach (var app in IniFileUtil.EnumerateApps(m_config))
         {
             Console.WriteLine("App ID: " + app.wellKnownAppId);
             Console.WriteLine("    * Description: " + app.description);
@@ -337,8 +337,8 @@ internal class WineBootloaderCli
                         throw new BootloaderCliException("Either '" + m_addAppUrlOption.Name + "' or '" + m_addAppInstallerOption.Name + "' shall be specified");
                     }
                     
-                    IniFileUtil.AddApp(jl, appId, description, url, installer);
-                    IniFileUtil.Write(jl);
+                    IniFileUtil.AddApp(m_config, appId, description, url, installer);
+                    IniFileUtil.Write(m_config);
 
                     Console.WriteLine("Added '" + appId + "'");
                     Console.WriteLine();
@@ -366,8 +366,8 @@ internal class WineBootloaderCli
                         throw new BootloaderCliException("'" + m_appIdArg.Name + "' shall be specified");
                     }
 
-                    IniFileUtil.RemoveApp(jl, appId);
-                    IniFileUtil.Write(jl);
+                    IniFileUtil.RemoveApp(m_config, appId);
+                    IniFileUtil.Write(m_config);
                     
                     Console.WriteLine("Removed '" + appId + "'");
                     Console.WriteLine();
@@ -407,7 +407,7 @@ internal class WineBootloaderCli
             throw new BootloaderCliException("'" + m_appIdArg.Name + "' shall be specified");
         }
 
-        if (!IniFileUtil.GetApp(jl, appId, out var appInfo))
+        if (!IniFileUtil.GetApp(m_config, appId, out var appInfo))
         {
             throw new BootloaderCliException("'" + appId + "' app not found");
         }
@@ -493,7 +493,7 @@ internal class WineBootloaderCli
         Console.WriteLine("Updating file associations...");
 
         // Associations are refreshed whether or not the installer succeeded.
-        await WineFileAssociations.UpdateAsync(jl, true, userApplicationsDir, cancel).ConfigureAwait(false);
+        await WineFileAssociations.UpdateAsync(m_config, true, userApplicationsDir, cancel).ConfigureAwait(false);
 
         // clean up temp directory before exiting
         if (deleteInstaller)
@@ -525,7 +525,7 @@ internal class WineBootloaderCli
             throw new BootloaderCliException("'" + m_appIdArg.Name + "' shall be specified");
         }
 
-        if (!IniFileUtil.GetApp(jl, appId, out var appInfo))
+        if (!IniFileUtil.GetApp(m_config, appId, out var appInfo))
         {
             throw new BootloaderCliException("'" + appId + "' app not found");
         }
@@ -558,7 +558,7 @@ internal class WineBootloaderCli
 
     private async Task DoAssociationsUpdate(bool userApplicationsDir, CancellationToken cancel)
     {
-        await WineFileAssociations.UpdateAsync(jl, true, userApplicationsDir, cancel).ConfigureAwait(false);
+        await WineFileAssociations.UpdateAsync(m_config, true, userApplicationsDir, cancel).ConfigureAwait(false);
 
         Console.WriteLine();
         Console.WriteLine("A logoff / login might be required to refresh the icons.");
@@ -578,7 +578,7 @@ internal class WineBootloaderCli
 
     private async Task DoAssociationsRemove(CancellationToken cancel)
     {
-        await WineFileAssociations.CleanupAsync(jl, true, cancel).ConfigureAwait(false);
+        await WineFileAssociations.CleanupAsync(m_config, true, cancel).ConfigureAwait(false);
 
         Console.WriteLine();
         Console.WriteLine("A logoff / login might be required to refresh the icons.");
@@ -603,7 +603,7 @@ internal class WineBootloaderCli
             {
                 try
                 {
-                    var updateAvailable = await WineUpdater.CheckForUpdateAsync(false, IniFileUtil.GetUpdateUrl(jl), cancel).ConfigureAwait(false);
+                    var updateAvailable = await WineUpdater.CheckForUpdateAsync(false, IniFileUtil.GetUpdateUrl(m_config), cancel).ConfigureAwait(false);
                     Console.WriteLine(updateAvailable ? "An update of the runtime is available" : "No runtime update available");
                     // Exit code 1 means an update is available, 0 means none, and -1 means the
                     // check failed.
@@ -630,7 +630,7 @@ internal class WineBootloaderCli
             {
                 try
                 {
-                    await WineUpdater.UpdateAsync(false, IniFileUtil.GetUpdateUrl(jl), cancel).ConfigureAwait(false);
+                    await WineUpdater.UpdateAsync(false, IniFileUtil.GetUpdateUrl(m_config), cancel).ConfigureAwait(false);
                     return 0;
                 }
                 catch (WineUpdaterException e)
@@ -653,7 +653,7 @@ internal class WineBootloaderCli
             new AsyncBootloaderCliAction(
                 async (_, cancel) =>
                 {
-                    await WineFileAssociations.CleanupAsync(jl, true, cancel).ConfigureAwait(false);
+                    await WineFileAssociations.CleanupAsync(m_config, true, cancel).ConfigureAwait(false);
 
                     // The settings folder holds the settings and the list of apps; the runtime
                     // folder holds the apps' data and the logs. The package itself lies elsewhere
@@ -773,7 +773,7 @@ internal class WineBootloaderCli
             new AsyncBootloaderCliAction(async (context, cancel) =>
             {
                 //Discover Installed Apps
-                foreach (var app in IniFileUtil.EnumerateApps(jl))
+                foreach (var app in IniFileUtil.EnumerateApps(m_config))
                 {
                     // Any app whose shortcut is already present aborts the run, because install
                     // and uninstall here act on real state.
@@ -785,7 +785,7 @@ internal class WineBootloaderCli
                 }
 
                 // Get the 'bta' app
-                var btaApps = from app in IniFileUtil.EnumerateApps(jl)
+                var btaApps = from app in IniFileUtil.EnumerateApps(m_config)
                               where app.wellKnownAppId == "bta"
                               select app;
 
@@ -973,7 +973,6 @@ internal class WineBootloaderCli
     {
         return cliContext.Action is HelpAction ||
                cliContext.Action is ParseErrorAction ||
-               (cliContext.Action is IBootloaderCliAction { StopAfterThis: true }) ||
-               false;
+               (cliContext.Action is IBootloaderCliAction { StopAfterThis: true });
     }
 }

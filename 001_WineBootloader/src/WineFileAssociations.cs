@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using WineBootloader;
 using WineBootloader.Utils;
 using WineBootloader.Utils.Ini;
 
@@ -89,12 +88,12 @@ namespace WineBootloader
 
                 // Applications with no registered file types still get an entry, with Exts left
                 // null.
-                var associatedApps = exes.Where(exe => associationsFiltered.All(association => association.Exe.AppId != exe.AppId))
+                var appsWithoutAssociations = exes.Where(exe => associationsFiltered.All(association => association.Exe.AppId != exe.AppId))
                                          .Select(exe => new FileAssociationApp(Exe: exe));
 
                 // Both sequences stay lazy; the registry is only read when the platform updater
                 // enumerates them.
-                var extsAndExes = associationsFiltered.Concat(associatedApps);
+                var extsAndExes = associationsFiltered.Concat(appsWithoutAssociations);
 
                 // On any other platform nothing happens.
                 switch (OsUtil.DetermineOs())

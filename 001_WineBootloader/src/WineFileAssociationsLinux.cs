@@ -175,7 +175,7 @@ internal static class WineFileAssociationsLinux
         // Keeps one image per width, the one with the highest bit depth. For example, 32x32 at 8
         // and 32 bpp keeps the 32 bpp image.
         var icons = singleIcon
-            .GroupBy(i => (int?)i.Size.Width)
+            .GroupBy(i => i.Size.Width)
             .Select(g => g.OrderByDescending(image => image?.PixelBitCount).FirstOrDefault())
             .Where(image => image != null)
             .Select(image => image!)
@@ -223,7 +223,7 @@ internal static class WineFileAssociationsLinux
     {
         // Exec points at the launcher script in the bin dir, not at the exe, so launching goes
         // through the script's check for a missing bundle.
-        var icon = Path.Combine(WineUtil.FromNativePath(LocalBinDirectory), $"pelrivia-{appId}");
+        var appScriptPath = Path.Combine(WineUtil.FromNativePath(LocalBinDirectory), $"pelrivia-{appId}");
 
         var applicationsDirectory = Path.GetFullPath(WineUtil.FromNativePath(LocalShareApplicationsDirectory));
         if (!Directory.Exists(applicationsDirectory))
@@ -240,7 +240,7 @@ internal static class WineFileAssociationsLinux
                             StartupNotify=true
                             MimeType=application/vnd.pelrivia.{appId}.*;
                             Icon=com.pelrivia.{appId}
-                            Exec={WineUtil.ToNativePath(icon)} %f
+                            Exec={WineUtil.ToNativePath(appScriptPath)} %f
 
                             """.Replace("\r", "");
         File.WriteAllText(desktopFilePath, desktopEntry);
@@ -281,7 +281,7 @@ internal static class WineFileAssociationsLinux
     }
 
     private static void UpdateMimePackageFile(Action<string> console, string appId,
-        IEnumerable<(string mimeType, string desc)> exts)
+        IEnumerable<(string ext, string desc)> exts)
     {
         // MIME package
         var xmlBuilder = new StringBuilder();

@@ -150,7 +150,7 @@ internal static class WineUpdater
         var currentTime = DateTime.Now;
         var nextCheckTime = GetNextUpdateCheckDate();
 
-        if (currentTime < GetNextUpdateCheckDate())
+        if (currentTime < nextCheckTime)
         {
             Log.Logger.Verbose($"Skipping background check, next check on {nextCheckTime}");
 
@@ -314,12 +314,12 @@ internal static class WineUpdaterLinux
     /// </summary>
     private static void GetUpdater(out string appImageUpdaterNative, out string appImageNative)
     {
-        var toolsNative = WineUtil.GetToolsDir() ?? throw new WineUpdaterException("Tools directory environment variable not available");
+        var toolsDir = WineUtil.GetToolsDir() ?? throw new WineUpdaterException("Tools directory environment variable not available");
         var appImage = WineUtil.GetRuntimeBundleDir() ?? throw new WineUpdaterException("Runtime bundle environment variable not available");
 
         appImageNative = WineUtil.ToNativePath(appImage);
 
-        var appImageUpdater = Path.Combine(toolsNative, "appimageupdatetool-x86_64.AppImage");
+        var appImageUpdater = Path.Combine(toolsDir, "appimageupdatetool-x86_64.AppImage");
 
         appImageUpdaterNative = WineUtil.ToNativePath(appImageUpdater);
 

@@ -211,11 +211,11 @@ public partial class SelectAppForm : Form
 
         var image = new Bitmap(targetSize.Width, targetSize.Height);
         image.SetResolution(sourceImage.HorizontalResolution, sourceImage.VerticalResolution);
-        using var graphicsWrapper = Graphics.FromImage(image);
+        using var graphics = Graphics.FromImage(image);
         // SourceCopy copies the icon's alpha as-is instead of blending it onto the canvas.
-        graphicsWrapper.CompositingMode = CompositingMode.SourceCopy;
-        graphicsWrapper.CompositingQuality = CompositingQuality.HighQuality;
-        graphicsWrapper.DrawImageUnscaled(sourceImage,
+        graphics.CompositingMode = CompositingMode.SourceCopy;
+        graphics.CompositingQuality = CompositingQuality.HighQuality;
+        graphics.DrawImageUnscaled(sourceImage,
             (image.Width - sourceImage.Width) / 2,
             (image.Height - sourceImage.Height) / 2);
         return image;
@@ -282,7 +282,7 @@ public partial class SelectAppForm : Form
             return;
         }
 
-        var appDescription = appInfo.Item2;
+        var appDescription = appInfo.description;
 
         // The submenu is rebuilt on every opening, so it reflects the shortcuts currently found
         // for the selected app.
@@ -312,8 +312,8 @@ public partial class SelectAppForm : Form
         if (form.ShowDialog(this) != DialogResult.OK)
             return;
 
-        var (appId, description, relPath, args) = form.AppInfo;
-        IniFileUtil.AddApp(m_newConfig, appId, description, relPath, args);
+        var (appId, description, url, installer) = form.AppInfo;
+        IniFileUtil.AddApp(m_newConfig, appId, description, url, installer);
         LoadUi();
     }
 
@@ -327,17 +327,17 @@ public partial class SelectAppForm : Form
         if (!IniFileUtil.GetApp(m_newConfig, selectedAppId, out var appInfo))
             return;
 
-        var (id, description, relPath, execArgs) = appInfo;
-        using var form = new AddEditAppForm(id, description, relPath, execArgs,
+        var (id, description, url, installer) = appInfo;
+        using var form = new AddEditAppForm(id, description, url, installer,
             IniFileUtil.EnumerateApps(m_newConfig).Select(app => app.wellKnownAppId).Where(appId => appId != selectedAppId)
                 .ToArray());
         if (form.ShowDialog(this) != DialogResult.OK)
             return;
 
-        var (appId2, description2, relPath2, args2) = form.AppInfo;
+        var (newAppId, newDescription, newUrl, newInstaller) = form.AppInfo;
         // An edit is a remove followed by an add, so a changed id replaces the old entry.
         IniFileUtil.RemoveApp(m_newConfig, selectedAppId);
-        IniFileUtil.AddApp(m_newConfig, appId2, description2, relPath2, args2);
+        IniFileUtil.AddApp(m_newConfig, newAppId, newDescription, newUrl, newInstaller);
         LoadUi();
     }
 
@@ -351,7 +351,7 @@ public partial class SelectAppForm : Form
         if (!IniFileUtil.GetApp(m_newConfig, appId, out var appInfo))
             return;
 
-        var description = appInfo.Item2;
+        var description = appInfo.description;
         if (!ShortcutUtil.FindAppShortcut(description, out _, out var actualDescription, out _))
             return;
 
@@ -530,7 +530,7 @@ public partial class SelectAppForm : Form
         // be found.
         return (appId is not null) &&
                IniFileUtil.GetApp(m_newConfig, appId, out var appInfo) &&
-               ShortcutUtil.FindAppShortcut(appInfo.Item2, out _);
+               ShortcutUtil.FindAppShortcut(appInfo.description, out _);
     }
 
     internal static void Enable(Control control, bool enable)
