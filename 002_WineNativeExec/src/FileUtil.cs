@@ -47,7 +47,7 @@ static class FileUtil {
     /// </returns>
     public static bool Delete(this FileInfo file, Action<string, Exception>? errorHandler = null) {
         // A missing file counts as deleted, so deleting twice still returns true.
-        if(!(file.Exists))
+        if(!file.Exists)
             return true;
         try {
             file.Delete();

@@ -47,11 +47,11 @@ class WineNativeExec {
         // given and modified in place in the caller's array.
         args[0] = ToNativePath(args[0]);
         foreach(var arg in args) {
-            var carg = arg.Trim();
-            if(carg.Contains(" "))
-                cmd.Append("\"" + carg + "\" ");
+            var trimmedArg = arg.Trim();
+            if(trimmedArg.Contains(" "))
+                cmd.Append("\"" + trimmedArg + "\" ");
             else
-                cmd.Append(carg + " ");
+                cmd.Append(trimmedArg + " ");
         }
         // Every quote, including the ones just added around arguments with spaces, is escaped with
         // a backslash; an argument containing quotes ends up with them escaped too.
@@ -71,8 +71,7 @@ class WineNativeExec {
         NativeExecCalled = true;
         if(args.Length < 1)
             return new(-1, "WineNativeExec called with no arguments");
-        static string? getToolsDir() => GetToolsDir() ?? throw new DirectoryNotFoundException("Tools directory not available");
-        string runnerPath = Path.Combine(getToolsDir()!, "winexec.exe");
+        string runnerPath = Path.Combine(GetToolsDir() ?? throw new DirectoryNotFoundException("Tools directory not available"), "winexec.exe");
         string outputFilePath = GetRandomTempFile();
         string exitFilePath = GetRandomTempFile();
         // The runner gets the native temp paths; this side opens them by their Windows paths.
@@ -91,17 +90,17 @@ class WineNativeExec {
             // Polls the shared file until the exit file exists and one more read after a short
             // wait returns nothing, so output written just before exit is not lost.
             while(true) {
-                var line = await outputReader.ReadToEndAsync().ConfigureAwait(false);
-                if(string.IsNullOrEmpty(line)) {
+                var newOutput = await outputReader.ReadToEndAsync().ConfigureAwait(false);
+                if(string.IsNullOrEmpty(newOutput)) {
                     // Existence is sampled before the delay, so any output written during the
                     // delay is still read before stopping.
                     var ended = File.Exists(exitFile);
                     await Task.Delay(50, cancel).ConfigureAwait(false);
-                    line = await outputReader.ReadToEndAsync().ConfigureAwait(false);
-                    if(ended && string.IsNullOrEmpty(line))
+                    newOutput = await outputReader.ReadToEndAsync().ConfigureAwait(false);
+                    if(ended && string.IsNullOrEmpty(newOutput))
                         break;
                 }
-                Console.Write(line);
+                Console.Write(newOutput);
             }
             // The file is read again in full for the returned output; the streamed copy only went
             // to the console.

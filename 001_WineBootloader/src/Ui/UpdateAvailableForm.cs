@@ -17,8 +17,8 @@ namespace WineBootloader.Ui
             // working area. It runs after InitializeComponent, so Width and Height are already
             // set, and only has effect because StartPosition is Manual.
             Location = new System.Drawing.Point(
-                System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right - Width - 8,
-                System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom - Height - 8);
+                Screen.PrimaryScreen.WorkingArea.Right - Width - 8,
+                Screen.PrimaryScreen.WorkingArea.Bottom - Height - 8);
             m_config = config;
         }
 

@@ -62,7 +62,7 @@ namespace WineBootloader.Utils
         public static string ParseRawText(string content)
         {
             // I'm not sure how to match binary data ending with \0 without removing control characters
-            string sanitized = new string(content.Where(c => ! char.IsControl(c)).ToArray());
+            string sanitized = new string(content.Where(c => !char.IsControl(c)).ToArray());
             // Verbose output logs the content after control characters are stripped, not the raw
             // file bytes.
             Log.Logger.Verbose($"Raw content: {sanitized}");
@@ -75,7 +75,7 @@ namespace WineBootloader.Utils
             // the match is "C:\App\run.exe".
             Match match = ShortcutPathRegex.Match(sanitized);
             // Logs "Regex match: True -> C:\x.exe" on success and "Regex match: False " otherwise.
-            Log.Logger.Verbose($"Regex match: {match.Success} {$"{(match.Success ? "-> " + match.Value : string.Empty)}"}");
+            Log.Logger.Verbose($"Regex match: {match.Success} {(match.Success ? "-> " + match.Value : string.Empty)}");
             if (match.Success)
             {
                 return match.Value;

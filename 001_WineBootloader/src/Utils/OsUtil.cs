@@ -247,12 +247,12 @@ namespace WineBootloader.Utils
         /// <summary>
         /// If fewer results than commands come back, the trailing setters are never called.
         /// </summary>
-        private static async Task NativeMultiExecAsync(IReadOnlyList<(string, Action<string>)> commands, CancellationToken cancel)
+        private static async Task NativeMultiExecAsync(IReadOnlyList<(string Command, Action<string> SetOutput)> commands, CancellationToken cancel)
         {
-            var results = await WineUtil.NativeBatchExecAsync(commands.Select(c => c.Item1).ToArray(), cancel).ConfigureAwait(false);
+            var results = await WineUtil.NativeBatchExecAsync(commands.Select(c => c.Command).ToArray(), cancel).ConfigureAwait(false);
             for (var i = 0; i < results.Count; ++i)
             {
-                var action = commands[i].Item2;
+                var action = commands[i].SetOutput;
                 action(results[i].Output);
             }
         }

@@ -208,7 +208,7 @@ namespace WineBootloader.Utils
             // Inputs with no slash at all, such as bare file names, are returned unchanged.
             if (filePath.IndexOf('\\') >= 0) return filePath;
             if (filePath.IndexOf('/') < 0) return filePath;
-            var translated = WineUtil.FromNativePath(filePath);
+            var translated = FromNativePath(filePath);
             // The converted path is used only if the file exists on the Windows side. Otherwise
             // the input is returned as given.
             return File.Exists(translated) ? translated : filePath;
@@ -326,7 +326,7 @@ namespace WineBootloader.Utils
                 sb.Append(@"echo ""%RESULT%$?""; echo %BATCH%;");
             }
 
-            var result = await WineUtil.NativeExecAsync(sb.ToString(), false, cancel).ConfigureAwait(false);
+            var result = await NativeExecAsync(sb.ToString(), false, cancel).ConfigureAwait(false);
             
             var results = new List<CommandResult>(commands.Count);
             // Splitting on %BATCH% gives one part per command, plus a trailing remainder.
@@ -337,7 +337,7 @@ namespace WineBootloader.Utils
                 // exit code -1 and empty output.
                 if (i >= parts.Length)
                 {
-                    results.Add(new WineUtil.CommandResult(-1, ""));
+                    results.Add(new CommandResult(-1, ""));
                     continue;
                 }
                 var resultParts = parts[i].Split(new[] { "%RESULT%" }, StringSplitOptions.None);
@@ -346,11 +346,11 @@ namespace WineBootloader.Utils
                 if (resultParts.Length != 2)
                 {
                     var left = commands.Count - results.Count;
-                    results.AddRange(new int[left].Select(_ => new WineUtil.CommandResult(-1, "")));
+                    results.AddRange(new int[left].Select(_ => new CommandResult(-1, "")));
                     break;
                 }
                 // An exit code that cannot be parsed is reported as 0, not as a failure.
-                results.Add(new WineUtil.CommandResult(int.TryParse(resultParts[1], out var exitCode) ? exitCode : 0, resultParts[0].Trim()));
+                results.Add(new CommandResult(int.TryParse(resultParts[1], out var exitCode) ? exitCode : 0, resultParts[0].Trim()));
             }
             return results;
         }

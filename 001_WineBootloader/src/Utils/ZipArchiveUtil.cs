@@ -108,7 +108,7 @@ namespace WineBootloader.Utils
                 Directory.CreateDirectory(localFolderPath);
             }
 
-            var folders = new List<(string, DateTime)>();
+            var folders = new List<(string Folder, DateTime LastWriteTime)>();
             foreach (var entry in archive.EnumerateFiles(zipFolderName, searchPattern, recursive))
             {
                 if (acceptEntry != null && !acceptEntry(entry))
@@ -135,7 +135,7 @@ namespace WineBootloader.Utils
 
             foreach (var folder in folders)
             {
-                Directory.SetLastWriteTime(folder.Item1, folder.Item2);
+                Directory.SetLastWriteTime(folder.Folder, folder.LastWriteTime);
             }
         }
 
