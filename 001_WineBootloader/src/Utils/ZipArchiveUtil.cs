@@ -189,7 +189,7 @@ namespace WineBootloader.Utils
 
         // "a" holds "a\b" but not "ab\c"; an empty name is the archive's root and holds every entry.
         private static bool IsInZipFolder(string fullName, string zipFolderName) =>
-            zipFolderName.Length == 0 || (fullName + Path.DirectorySeparatorChar).StartsWith(zipFolderName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
+            zipFolderName.Length == 0 || PathUtil.EnsureEndsWithSeparator(fullName).StartsWith(PathUtil.EnsureEndsWithSeparator(zipFolderName));
 
         private static bool IsWithinFolder(string fullPath, string fullFolderPath)
         {
